@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using BulkPDF_Business_Client_Shared.Services;
-using BulkPDF_Business_Client_Shared.ViewModels;
 using BulkPDF_Business_Core;
 using BulkPDF_Business_Core.Configuration;
 using BulkPDF_Business_Core.Configuration.Recovery;
@@ -61,7 +60,7 @@ namespace BulkPDF_Business_Client_Shared.Workflows
                             break;
                         }
 
-                        var model = new FileRecoveryViewModel(reference, validation, pickFile, requestPassword, text, allowRemoveUnreadablePdf: true);
+                        var model = new FileRecoveryViewModel(reference, validation, pickFile, requestPassword, text, allowMissingElementRemoval: true);
                         if (!await dialogs.ShowAsync(model) || !model.Accepted || !(model.CanContinue || model.RemoveMissingElements))
                             return null;
                         document.Apply(reference, model.CandidatePath, model.Validation);

@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Globalization;
+using BulkPDF_Business_Client_Shared.Services;
 using BulkPDF_Business_Core.DocumentClasses;
 using BulkPDF_Business_Core.DocumentClasses.Fields;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -24,6 +25,36 @@ public sealed partial class SpecialFieldBidimensionalBarcodeEditorViewModel : Sp
 
 	[ObservableProperty]
 	private string xDimensionText = string.Empty;
+
+	public SpecialFieldBidimensionalBarcodeEditorViewModel(BidimensionalBarcode barcode, IEnumerable<string> dataSourceHeaders)
+		: base($"Edit {barcode?.FieldType}", barcode)
+	{
+		this.barcode = barcode;
+		ValueSource = new ValueSourceEditorViewModel(ClientText.Get("BarcodeValue"), dataSourceHeaders);
+		ValueSource.Attach(barcode.ValueSource);
+		ValueSource.PropertyChanged += ValueSource_PropertyChanged;
+		ErrorCorrectionLevels = new ObservableCollection<string>(barcode switch
+		{
+			QRBarcode => Enum.GetNames<PdfErrorCorrectionLevel>(),
+			Pdf417 => Enum.GetNames<Pdf417ErrorCorrectionLevel>(),
+			_ => []
+		});
+		IsErrorCorrectionLevelEnabled = ErrorCorrectionLevels.Count > 0;
+		IsInputModeEnabled = barcode is QRBarcode;
+		InputModes = new ObservableCollection<string>(IsInputModeEnabled ? Enum.GetNames<InputMode>() : []);
+		Initialize(() =>
+		{
+			QuietZoneText = barcode.QuietZone.All.ToString(CultureInfo.InvariantCulture);
+			XDimensionText = barcode.XDimension.ToString(CultureInfo.InvariantCulture);
+			SelectedErrorCorrectionLevel = barcode switch
+			{
+				QRBarcode qrBarcode => qrBarcode.ErrorCorrectionLevel.ToString(),
+				Pdf417 pdf417 => pdf417.ErrorCorrectionLevel.ToString(),
+				_ => string.Empty
+			};
+			SelectedInputMode = barcode is QRBarcode qrCode ? qrCode.InputMode.ToString() : string.Empty;
+		});
+	}
 
 	public ObservableCollection<string> ErrorCorrectionLevels { get; }
 

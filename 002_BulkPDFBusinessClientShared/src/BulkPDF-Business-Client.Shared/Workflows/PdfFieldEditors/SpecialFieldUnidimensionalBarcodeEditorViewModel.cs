@@ -1,5 +1,7 @@
 using System.Globalization;
 
+using BulkPDF_Business_Client_Shared.Services;
+
 using BulkPDF_Business_Core.DocumentClasses.Fields;
 
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -20,6 +22,21 @@ public sealed partial class SpecialFieldUnidimensionalBarcodeEditorViewModel : S
 
     [ObservableProperty]
     private string quietZoneText;
+
+    public SpecialFieldUnidimensionalBarcodeEditorViewModel(UnidimensionalBarcode barcode, IEnumerable<string> dataSourceHeaders)
+        : base($"Edit {barcode?.FieldType}", barcode)
+    {
+        this.barcode = barcode;
+        ValueSource = new ValueSourceEditorViewModel(ClientText.Get("BarcodeValue"), dataSourceHeaders);
+        ValueSource.Attach(barcode.ValueSource);
+        ValueSource.PropertyChanged += ValueSource_PropertyChanged;
+        Initialize(() =>
+        {
+            BarHeightText = barcode.BarHeight.ToString(CultureInfo.InvariantCulture);
+            NarrowBarWidthText = barcode.NarrowBarWidth.ToString(CultureInfo.InvariantCulture);
+            QuietZoneText = barcode.QuietZone.All.ToString(CultureInfo.InvariantCulture);
+        });
+    }
 
     public ValueSourceEditorViewModel ValueSource { get; }
 

@@ -43,7 +43,7 @@ public sealed partial class NormalFieldTextEditorViewModel : PdfFieldEditorViewM
         ValueSource = new ValueSourceEditorViewModel(
             textResourceService.GetString("DataSource"),
             dataSourceHeaders,
-            allowDateTimeFormat: true,
+            showDateTimeFormat: true,
             showDateTimeFormatInfoAsync: showDateTimeFormatInfoAsync);
 
         ValueSource.Attach(field.FieldSetableOptions.ValueSource);

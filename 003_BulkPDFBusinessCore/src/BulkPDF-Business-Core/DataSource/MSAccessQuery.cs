@@ -1,0 +1,14 @@
+using System.Data;
+using BulkPDF_Business_Core.DataSources;
+
+namespace BulkPDF_Business_Core.DataSource;
+
+public class MSAccessQuery : DataSetDataSource
+{
+    public MSAccessQuery(string filePath)
+        : base(filePath)
+    {
+    }
+
+    protected override DataSet LoadDataSet() => throw new NotImplementedException();
+}

@@ -1,0 +1,7 @@
+namespace BulkPDF_Business_Core.DocumentClasses;
+
+public static class PDFTargetAcroforms
+{
+    public static void AddControlNameAnnotationsToAllControls(string sourceFilePath, string targetFilePath, string fieldName)
+        => throw new NotImplementedException();
+}

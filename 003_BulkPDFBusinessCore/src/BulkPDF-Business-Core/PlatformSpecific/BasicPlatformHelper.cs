@@ -1,0 +1,54 @@
+using System.Drawing;
+using BulkPDF_Business_Core.DocumentClasses;
+using DeviceId;
+
+namespace BulkPDF_Business_Core.PlatformSpecific;
+
+public class BasicPlatformHelper
+{
+    public virtual string PlatformName => "CrossPlatform";
+
+    public virtual string ApplicationDataDirectoryPath => Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+
+    public virtual string FontsDirectoryPath => Environment.GetFolderPath(Environment.SpecialFolder.Fonts);
+
+    public virtual bool IsOleDbSupported => false;
+
+    public virtual bool IsXfaToAcroFormConversionSupported => false;
+
+    public virtual string GetDeviceId()
+    {
+        Logging.Step();
+        return new DeviceIdBuilder()
+            .AddMachineName()
+            .AddOsVersion()
+            .AddUserName()
+            .ToString();
+    }
+
+    public virtual IReadOnlyList<CustomFont> GetFontsInDirectory(string directoryPath, string compatibleText, CustomFontOriginType originType)
+    {
+        var fonts = new List<CustomFont>();
+        if (string.IsNullOrWhiteSpace(directoryPath) || !Directory.Exists(directoryPath))
+            return fonts;
+        foreach (var filePath in Directory.GetFiles(directoryPath))
+            StaticHelperCore.TryCatchLogAndIgnore(() => fonts.AddRange(GetFontsFromFile(filePath, compatibleText, originType)));
+        return fonts;
+    }
+
+    public virtual IReadOnlyList<CustomFont> GetFontsFromFile(string filePath, string compatibleText, CustomFontOriginType originType)
+    {
+        throw new NotImplementedException();
+    }
+
+    public virtual Bitmap ExportPdfPageAsImage(string filePath, int pageIndex, string password = null, float imageScaleFactor = 1)
+        => throw new NotSupportedException("Exporting a PDF page as an image is supported on Windows only.");
+
+    public virtual bool TryConvertXfaFileToAcroForm(string inputFilePath, string outputFilePath) => false;
+
+    public virtual bool TryFlattenXfaDocument(byte[] pdfBinary, string password, out byte[] flattenedPdfBinary)
+    {
+        flattenedPdfBinary = null;
+        return false;
+    }
+}
