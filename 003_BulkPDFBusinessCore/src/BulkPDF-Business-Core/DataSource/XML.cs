@@ -10,5 +10,10 @@ public class XML : DataSetDataSource
     {
     }
 
-    protected override DataSet LoadDataSet() => throw new NotImplementedException();
+    protected override DataSet LoadDataSet()
+    {
+        var dataSet = new DataSet();
+        dataSet.ReadXml(FilePath);
+        return dataSet;
+    }
 }

@@ -1,7 +1,6 @@
 using System.Data;
 using System.Globalization;
 using BulkPDF_Business_Core.DataSource;
-using Newtonsoft.Json;
 
 namespace BulkPDF_Business_Core.DataSources;
 
@@ -42,7 +41,6 @@ public abstract class DataSetDataSource : IDataSource
 
     protected abstract DataSet LoadDataSet();
 
-    [JsonIgnore]
     private DataSet OpenedDataSet => dataSet ?? throw new InvalidOperationException("The data source is not opened.");
 
     private DataTable GetTable(string tableName)

@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using PdfSharp.Pdf;
 
 namespace BulkPDF_Business_Core.DocumentClasses.Fields;
 
@@ -65,4 +66,6 @@ public class SignatureField : NormalField
     public string? SignaturPassword { get; set; }
 
     public override string FieldType => "Signature";
+
+    internal void ApplyToDocument(PdfDocument document) => throw new NotImplementedException();
 }
