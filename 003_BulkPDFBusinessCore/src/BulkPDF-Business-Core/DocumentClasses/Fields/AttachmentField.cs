@@ -10,5 +10,10 @@ public class AttachmentField : SpecialField
     protected override bool IsValueUseable(string value) => File.Exists(value);
 
     internal override void ApplyToDocument(PdfDocument document, Configuration20211011 configuration, int rowIndex)
-        => throw new NotImplementedException();
+    {
+        if (ValueSource.GetFieldValueSourceType() == ValueSourceType.None)
+            return;
+        var filePath = ValueSource.GetValue(configuration, rowIndex);
+        document.AddEmbeddedFile(Path.GetFileName(filePath), filePath);
+    }
 }

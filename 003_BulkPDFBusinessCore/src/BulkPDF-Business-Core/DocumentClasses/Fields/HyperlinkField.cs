@@ -1,6 +1,7 @@
 using System.Drawing;
 using BulkPDF_Business_Core.Configuration;
 using Newtonsoft.Json;
+using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 
 namespace BulkPDF_Business_Core.DocumentClasses.Fields;
@@ -19,5 +20,15 @@ public class HyperlinkField : SpecialField, ISizeProperty
     protected override bool IsValueUseable(string value) => Uri.TryCreate(value, UriKind.Absolute, out _);
 
     internal override void ApplyToDocument(PdfDocument document, Configuration20211011 configuration, int rowIndex)
-        => throw new NotImplementedException();
+    {
+        if (UrlValueSource.GetFieldValueSourceType() == ValueSourceType.None)
+            return;
+        var url = UrlValueSource.GetValue(configuration, rowIndex);
+        var text = TextValueSource.GetFieldValueSourceType() == ValueSourceType.None ? url : TextValueSource.GetValue(configuration, rowIndex);
+        var color = FieldSetableOptions.CustomFontColor;
+        var brush = color == null ? XBrushes.Black : new XSolidBrush(XColor.FromArgb(color.A, color.R, color.G, color.B));
+        using (var graphics = SpecialFieldPage.OpenGraphics(document, this))
+            graphics.DrawString(text, PdfFontResolver.GetFont(FieldSetableOptions.CustomFont), brush, new XRect(Position.X, Position.Y, Size.Width, Size.Height), XStringFormats.CenterLeft);
+        SpecialFieldPage.GetPage(document, this).AddWebLink(SpecialFieldPage.GetPdfRectangle(document, this, Size), url);
+    }
 }

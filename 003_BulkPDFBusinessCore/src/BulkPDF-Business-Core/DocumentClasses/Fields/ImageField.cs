@@ -1,5 +1,6 @@
 using System.Drawing;
 using BulkPDF_Business_Core.Configuration;
+using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 
 namespace BulkPDF_Business_Core.DocumentClasses.Fields;
@@ -13,5 +14,11 @@ public class ImageField : SpecialField, ISizeProperty
     protected override bool IsValueUseable(string value) => File.Exists(value);
 
     internal override void ApplyToDocument(PdfDocument document, Configuration20211011 configuration, int rowIndex)
-        => throw new NotImplementedException();
+    {
+        if (ValueSource.GetFieldValueSourceType() == ValueSourceType.None)
+            return;
+        using var image = XImage.FromFile(ValueSource.GetValue(configuration, rowIndex));
+        using var graphics = SpecialFieldPage.OpenGraphics(document, this);
+        graphics.DrawImage(image, Position.X, Position.Y, Size.Width, Size.Height);
+    }
 }

@@ -1,5 +1,7 @@
+using System.Security.Cryptography.X509Certificates;
 using Newtonsoft.Json;
 using PdfSharp.Pdf;
+using PdfSharp.Pdf.Signatures;
 
 namespace BulkPDF_Business_Core.DocumentClasses.Fields;
 
@@ -67,5 +69,24 @@ public class SignatureField : NormalField
 
     public override string FieldType => "Signature";
 
-    internal void ApplyToDocument(PdfDocument document) => throw new NotImplementedException();
+    internal void ApplyToDocument(PdfDocument document)
+    {
+        var field = document.AcroForm.Fields[Name];
+        var widget = field is { HasKids: true } ? field.Fields[0] : field;
+        var pages = document.Pages.Cast<PdfPage>().ToList();
+        var page = pages.Find(page => widget != null && page.Elements.GetArray("/Annots")?.Elements.Contains(widget.Reference!) == true);
+        var options = new DigitalSignatureOptions
+        {
+            PageIndex = page == null ? 0 : pages.IndexOf(page),
+            Rectangle = widget?.Elements.GetRectangle("/Rect").ToXRect() ?? default
+        };
+        if (field != null && page != null)
+        {
+            document.AcroForm.Fields.Elements.Remove(field.Reference!);
+            page.Elements.GetArray("/Annots")!.Elements.Remove(widget!.Reference!);
+        }
+
+        var certificate = X509CertificateLoader.LoadPkcs12FromFile(SignaturFilePath!, SignaturPassword);
+        DigitalSignatureHandler.ForDocument(document, new PdfSharpDefaultSigner(certificate, PdfMessageDigestType.SHA256, null), options);
+    }
 }
