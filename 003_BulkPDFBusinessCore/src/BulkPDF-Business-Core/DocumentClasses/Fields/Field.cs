@@ -33,5 +33,7 @@ public abstract class Field
         return IsValueUseable(FieldSetableOptions.ValueSource.GetValue(configuration, rowIndex));
     }
 
+    public virtual bool ShouldSerializeFieldSetableOptions() => true;
+
     protected virtual bool IsValueUseable(string value) => true;
 }

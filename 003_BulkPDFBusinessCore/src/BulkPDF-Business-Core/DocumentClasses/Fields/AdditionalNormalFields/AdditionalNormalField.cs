@@ -24,7 +24,7 @@ public class AdditionalNormalField : SpecialField
 
     public override string FieldType => "Additional text field";
 
-    public bool ShouldSerializeFieldSetableOptions() => false;
+    public override bool ShouldSerializeFieldSetableOptions() => false;
 
     internal override void ApplyToDocument(PdfDocument document, Configuration20211011 configuration, int rowIndex)
         => throw new NotImplementedException();
