@@ -42,7 +42,6 @@ public class Configuration20211011
     public void ResetExceptForDataSourceAndPDFSource()
     {
         var fresh = new Configuration20211011();
-        SelectedTableName = fresh.SelectedTableName;
         NormalFields = fresh.NormalFields;
         SpecialFields = fresh.SpecialFields;
         PasswordProtection = fresh.PasswordProtection;

@@ -1,4 +1,6 @@
 using BulkPDF_Business_Core.DocumentClasses.Fields;
+using PdfSharp.Pdf;
+using PdfSharp.Pdf.IO;
 
 namespace BulkPDF_Business_Core.DocumentClasses;
 
@@ -13,5 +15,12 @@ public abstract class PDFSource
     public abstract List<NormalField> GetFields();
 
     public static bool IsXFADocument(string filePath, string? password)
-        => throw new NotImplementedException();
+    {
+        using var document = PdfReader.Open(filePath, password, PdfDocumentOpenMode.Import);
+        return PDFSourceXFA.GetXfa(document) != null;
+    }
+
+    internal PdfDocument Open(PdfDocumentOpenMode openMode) => PdfReader.Open(SourceFilePath, Password, openMode);
+
+    internal abstract void Fill(PdfDocument document, IReadOnlyList<(NormalField Field, string Value)> values);
 }

@@ -3,5 +3,5 @@ namespace BulkPDF_Business_Core.DocumentClasses;
 public static class PDFTargetXFA
 {
     public static void AddControlNameAnnotationsToAllControls(string sourceFilePath, string targetFilePath, string fieldName)
-        => throw new NotImplementedException();
+        => PDFTargetAcroforms.AddControlNameAnnotationsToAllControls(sourceFilePath, targetFilePath, fieldName);
 }
