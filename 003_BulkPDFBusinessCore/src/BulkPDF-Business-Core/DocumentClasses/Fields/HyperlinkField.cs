@@ -28,7 +28,7 @@ public class HyperlinkField : SpecialField, ISizeProperty
         var color = FieldSetableOptions.CustomFontColor;
         var brush = color == null ? XBrushes.Black : new XSolidBrush(XColor.FromArgb(color.A, color.R, color.G, color.B));
         using (var graphics = SpecialFieldPage.OpenGraphics(document, this))
-            graphics.DrawString(text, PdfFontResolver.GetFont(FieldSetableOptions.CustomFont), brush, new XRect(Position.X, Position.Y, Size.Width, Size.Height), XStringFormats.CenterLeft);
+            graphics.DrawString(text, PdfFonts.Get(FieldSetableOptions.CustomFont, 10), brush, new XRect(Position.X, Position.Y, Size.Width, Size.Height), XStringFormats.CenterLeft);
         SpecialFieldPage.GetPage(document, this).AddWebLink(SpecialFieldPage.GetPdfRectangle(document, this, Size), url);
     }
 }

@@ -71,8 +71,8 @@ public class SignatureField : NormalField
 
     internal void ApplyToDocument(PdfDocument document)
     {
-        var field = document.AcroForm.Fields[Name];
-        var widget = field is { HasKids: true } ? field.Fields[0] : field;
+        var field = PDFSourceAcroforms.GetFormFields(document).FirstOrDefault(x => x.Name == Name).Field;
+        var widget = field == null ? null : PDFSourceAcroforms.GetWidgets(field)[0];
         var pages = document.Pages.Cast<PdfPage>().ToList();
         var page = pages.Find(page => widget != null && page.Elements.GetArray("/Annots")?.Elements.Contains(widget.Reference!) == true);
         var options = new DigitalSignatureOptions
@@ -80,9 +80,9 @@ public class SignatureField : NormalField
             PageIndex = page == null ? 0 : pages.IndexOf(page),
             Rectangle = widget?.Elements.GetRectangle("/Rect").ToXRect() ?? default
         };
-        if (field != null && page != null)
+        if (page != null)
         {
-            document.AcroForm.Fields.Elements.Remove(field.Reference!);
+            document.Internals.Catalog.Elements.GetDictionary("/AcroForm")!.Elements.GetArray("/Fields")!.Elements.Remove(field!.Reference!);
             page.Elements.GetArray("/Annots")!.Elements.Remove(widget!.Reference!);
         }
 

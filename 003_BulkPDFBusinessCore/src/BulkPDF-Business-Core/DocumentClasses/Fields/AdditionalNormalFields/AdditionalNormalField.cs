@@ -1,8 +1,6 @@
 using System.Drawing;
 using BulkPDF_Business_Core.Configuration;
-using PdfSharp.Drawing;
 using PdfSharp.Pdf;
-using PdfSharp.Pdf.AcroForms;
 
 namespace BulkPDF_Business_Core.DocumentClasses.Fields.AdditionalNormalFields;
 
@@ -35,35 +33,24 @@ public class AdditionalNormalField : SpecialField
     {
         var page = SpecialFieldPage.GetPage(document, this);
         var catalog = document.Internals.Catalog;
-        if (!catalog.Elements.ContainsKey("/AcroForm"))
-        {
-            var fields = new PdfArray(document);
-            document.Internals.AddObject(fields);
-            var form = new PdfDictionary(document);
-            form.Elements["/Fields"] = fields.Reference;
-            document.Internals.AddObject(form);
-            catalog.Elements["/AcroForm"] = form.Reference;
-        }
-
-        var widget = new PdfDictionary(document);
-        widget.Elements["/FT"] = new PdfName("/Tx");
-        widget.Elements["/T"] = new PdfString(NormalFieldImposter.Name);
-        widget.Elements["/Type"] = new PdfName("/Annot");
-        widget.Elements["/Subtype"] = new PdfName("/Widget");
-        widget.Elements["/Rect"] = SpecialFieldPage.GetPdfRectangle(document, this, FieldSize);
-        widget.Elements["/P"] = page.Reference;
-        widget.Elements["/F"] = new PdfInteger(4);
-        document.Internals.AddObject(widget);
+        if (catalog.Elements.GetDictionary("/AcroForm") is not { } form)
+            catalog.Elements["/AcroForm"] = form = new PdfDictionary(document);
+        if (form.Elements.GetArray("/Fields") is not { } fields)
+            form.Elements["/Fields"] = fields = new PdfArray(document);
         if (page.Elements.GetArray("/Annots") is not { } annotations)
             page.Elements["/Annots"] = annotations = new PdfArray(document);
-        annotations.Elements.Add(widget.Reference);
-        catalog.AcroForm!.Fields.Elements.Add(widget.Reference);
 
-        var textField = (PdfTextField)catalog.AcroForm.Fields[catalog.AcroForm.Fields.Count - 1];
-        textField.Font = PdfFontResolver.GetFont(FieldSetableOptions.CustomFont);
-        if (FieldSetableOptions.CustomFontColor is { } color)
-            textField.ForeColor = XColor.FromArgb(color.A, color.R, color.G, color.B);
-        textField.Text = FieldSetableOptions.ValueSource.GetValue(configuration, rowIndex);
-        textField.ReadOnly = FieldSetableOptions.WriteProtection;
+        var widget = new PdfDictionary(document);
+        document.Internals.AddObject(widget);
+        widget.Elements.SetName("/FT", "/Tx");
+        widget.Elements.SetString("/T", NormalFieldImposter.Name);
+        widget.Elements.SetName("/Type", "/Annot");
+        widget.Elements.SetName("/Subtype", "/Widget");
+        widget.Elements.SetRectangle("/Rect", SpecialFieldPage.GetPdfRectangle(document, this, FieldSize));
+        widget.Elements.SetInteger("/F", 4);
+        widget.Elements["/P"] = page.Reference;
+        annotations.Elements.Add(widget.Reference!);
+        fields.Elements.Add(widget.Reference!);
+        new PDFSourceAcroforms().Fill(document, [(NormalFieldImposter, FieldSetableOptions.ValueSource.GetValue(configuration, rowIndex))]);
     }
 }
