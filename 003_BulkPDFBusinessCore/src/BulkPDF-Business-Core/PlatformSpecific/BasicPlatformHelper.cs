@@ -1,6 +1,8 @@
 using System.Drawing;
 using BulkPDF_Business_Core.DocumentClasses;
 using DeviceId;
+using PdfSharp.Drawing;
+using PdfSharp.Fonts;
 
 namespace BulkPDF_Business_Core.PlatformSpecific;
 
@@ -38,7 +40,13 @@ public class BasicPlatformHelper
 
     public virtual IReadOnlyList<CustomFont> GetFontsFromFile(string filePath, string compatibleText, CustomFontOriginType originType)
     {
-        throw new NotImplementedException();
+        if (!File.Exists(filePath))
+            return [];
+        var glyphTypeface = new XGlyphTypeface(XFontSource.CreateFromFile(filePath));
+        var font = new XFont(glyphTypeface, 8, null, null);
+        if ((compatibleText ?? string.Empty).EnumerateRunes().Any(rune => GlyphHelper.GlyphIndexFromCodePoint(rune.Value, font) == 0))
+            return [];
+        return [new CustomFont(glyphTypeface.DisplayName, filePath, glyphTypeface.FamilyName, 8, originType)];
     }
 
     public virtual Bitmap ExportPdfPageAsImage(string filePath, int pageIndex, string password = null, float imageScaleFactor = 1)
