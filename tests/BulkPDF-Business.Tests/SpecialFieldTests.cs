@@ -70,7 +70,7 @@ public class SpecialFieldTests
     }
 
     [Fact]
-    public void ValuesASpecialFieldCannotTakeAreErrorRows()
+    public async Task ValuesASpecialFieldCannotTakeAreErrorRowsAndFailTheirRow()
     {
         var folder = TestEnvironment.NewFolder();
         var image = Path.Combine(folder, "logo.png");
@@ -80,6 +80,8 @@ public class SpecialFieldTests
         session.ReplaceDataSource(new JSON(TestForms.WriteJson(Path.Combine(folder, "data.json"),
             new { Image = image, Code = "AB-12 $", Number = "0123" },
             new { Image = missingImage, Code = "ab_12", Number = "12A" })));
+        session.ReplacePdfSource(new PDFSourceAcroforms { SourceFilePath = TestForms.CreateAcroForm(Path.Combine(folder, "form.pdf")) });
+        session.SetOutputFolder(Path.Combine(folder, "out"));
         var configuration = session.Configuration!;
         configuration.SpecialFields.Add(new ImageField { Description = "Image", FieldSetableOptions = { ValueSource = { DataSource = "Image" } } });
         configuration.SpecialFields.Add(new UnidimensionalBarcode { Description = "Code", FieldSetableOptions = { ValueSource = { DataSource = "Code" } } });
@@ -89,6 +91,9 @@ public class SpecialFieldTests
 
         Assert.Equal(["Image", "Code", "QR"], errors.Select(x => x.Field));
         Assert.Equal([missingImage, "ab_12", "12A"], errors.Select(x => x.Value));
+        await session.FillAsync();
+        Assert.Equal([true, false], session.ProcessedPdfFiles.Select(x => x.Succeed));
+        Assert.True(configuration.SpecialFields[0].ErrorOccured);
     }
 
     private static string CreateFormWithSignatureField(string folder)

@@ -21,7 +21,7 @@ public static partial class DocumentFillerService
         Action<ProcessedFilesInformation>? info = null)
     {
         Logging.Step();
-        foreach (var field in configuration.NormalFields)
+        foreach (var field in configuration.NormalFields.Concat<Field>(configuration.SpecialFields))
             field.ErrorOccured = false;
 
         ProcessRows(configuration, progressCallback, shouldCancelCallback, numberCallback, info, GetPdfFilePath, (rowIndex, filePath) =>
@@ -83,6 +83,12 @@ public static partial class DocumentFillerService
             }
 
             values.Add((field, value));
+        }
+
+        foreach (var specialField in configuration.SpecialFields.Where(x => !x.IsTheNewValueUseableCheck(configuration, rowIndex)))
+        {
+            specialField.ErrorOccured = true;
+            throw new InvalidOperationException($"The value \"{specialField.ValueSource.GetValue(configuration, rowIndex)}\" cannot be used for the {specialField.FieldType} field \"{specialField.Description}\".");
         }
 
         var pdfSource = configuration.PDFSource ?? throw new InvalidOperationException("No PDF source is configured.");
