@@ -106,28 +106,9 @@ public class ClientEditorTests
 
     private static T Edit<T>(SpecialField field)
     {
-        var editor = PdfFieldEditorFactory.CreateSpecialFieldEditor(field, ["Url", "Code"], false, new FakeSupportService());
+        var editor = PdfFieldEditorFactory.CreateSpecialFieldEditor(field, ["Url", "Code"], false, new FakeEditorSupport());
         Assert.False(editor.HasChanges);
         return Assert.IsType<T>(editor);
-    }
-
-    private sealed class FakeSupportService : IPdfFieldEditorSupportService
-    {
-        public bool SupportsWindowsFonts => false;
-
-        public IReadOnlyList<CustomFont> GetFontsFromFile(string filePath) => [];
-
-        public IReadOnlyList<CustomFont> GetIncludedFonts(string? compatibleText) => [];
-
-        public IReadOnlyList<CustomFont> GetWindowsFonts(string? compatibleText) => [];
-
-        public Task<string?> PickAttachmentFileAsync() => Task.FromResult<string?>(null);
-
-        public Task<string?> PickCustomFontFileAsync() => Task.FromResult<string?>(null);
-
-        public Task<string?> PickImageFileAsync() => Task.FromResult<string?>(null);
-
-        public Task<string?> PickSignatureFileAsync() => Task.FromResult<string?>(null);
     }
 
     private sealed class RecordingMessageDialogService : IMessageDialogService
