@@ -1,3 +1,5 @@
+using System.Text.RegularExpressions;
+
 namespace BulkPDF_Business_Core.License;
 
 public sealed class LicenseKey
@@ -9,5 +11,6 @@ public sealed class LicenseKey
 
     public string KeyString { get; }
 
-    public static bool HasValidKeyStructure(string keyString) => throw new NotImplementedException();
+    public static bool HasValidKeyStructure(string keyString)
+        => keyString != null && Regex.IsMatch(keyString, "^[A-Za-z0-9]{5}(-[A-Za-z0-9]{5}){4}$");
 }

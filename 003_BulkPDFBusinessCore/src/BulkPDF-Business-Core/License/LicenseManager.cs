@@ -1,3 +1,11 @@
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+using BulkPDF_Business_Core.CustomExceptions;
+using BulkPDF_Business_Core.PlatformSpecific.PlatformServices;
+using BulkPDF_Business_Core.Properties;
+using Newtonsoft.Json;
+
 namespace BulkPDF_Business_Core.License;
 
 public sealed class LicenseInfo
@@ -14,25 +22,123 @@ public sealed class LicenseConfirmation
     public string LicenseKey { get; set; } = string.Empty;
 
     public DateTime ExpireDate { get; set; }
+
+    public string DeviceId { get; set; } = string.Empty;
 }
 
 public sealed class LicenseManager
 {
+    private static readonly HttpClient HttpClient = new() { Timeout = TimeSpan.FromSeconds(5) };
+    private readonly Lazy<string> demoSupportCode = new(() => "DEMO-" + Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(DeviceId)))[..10]);
+    private string supportCode = string.Empty;
+
     public static LicenseManager Instance { get; } = new();
 
-    public string SupportCode { get; set; } = string.Empty;
+    internal static string ConfirmationFilePath => Path.Combine(StaticHelperCore.WorkingDirectoryPath, "LicenseConfirmation.json");
+
+    public string SupportCode
+    {
+        get => IsDemo ? demoSupportCode.Value : supportCode;
+        set => supportCode = value;
+    }
 
     public bool IsDemo { get; set; } = true;
 
-    public static bool TryLogout() => throw new NotImplementedException();
+    private static string DeviceId => PlatformHelper.Current.GetDeviceId();
 
-    public static bool TryGetLicenseConfirmationIfExists(out LicenseConfirmation licenseConfirmation) => throw new NotImplementedException();
+    public static bool TryLogout()
+    {
+        try
+        {
+            if (!TryGetLicenseConfirmationIfExists(out var licenseConfirmation)
+                || Send(HttpMethod.Post, "logout", licenseConfirmation.LicenseKey) == null)
+                return false;
+            File.Delete(ConfirmationFilePath);
+            Instance.IsDemo = true;
+            return true;
+        }
+        catch (Exception exception)
+        {
+            Logging.Error(exception);
+            return false;
+        }
+    }
 
-    public LicenseConfirmation? CheckIfLicenseConfirmationFileExistsAndValidOffline() => throw new NotImplementedException();
+    public static bool TryGetLicenseConfirmationIfExists(out LicenseConfirmation licenseConfirmation)
+    {
+        licenseConfirmation = null!;
+        try
+        {
+            if (File.Exists(ConfirmationFilePath))
+                licenseConfirmation = JsonConvert.DeserializeObject<LicenseConfirmation>(File.ReadAllText(ConfirmationFilePath))!;
+        }
+        catch (Exception exception)
+        {
+            Logging.Error(exception);
+        }
 
-    public LicenseInfo? CheckIfLicenseConfirmationIsValidOnline(LicenseConfirmation licenseConfirmation) => throw new NotImplementedException();
+        return licenseConfirmation != null;
+    }
 
-    public LicenseInfo? FetchLicenseInfoOnline(LicenseKey licenseKey) => throw new NotImplementedException();
+    public LicenseConfirmation? CheckIfLicenseConfirmationFileExistsAndValidOffline()
+    {
+        if (!TryGetLicenseConfirmationIfExists(out var licenseConfirmation))
+            return null;
+        if (DateTime.Now >= licenseConfirmation.ExpireDate)
+            throw new LicenseKeyAlreadyExpiredException();
+        if (licenseConfirmation.DeviceId != DeviceId)
+            throw new LicenseConfirmationDeviceIdDoesNotMatchWithTheCurrentOneException();
+        return licenseConfirmation;
+    }
 
-    public void ActivateOnlineAndCreateLicenseConfirmationFile(LicenseKey licenseKey) => throw new NotImplementedException();
+    public LicenseInfo? CheckIfLicenseConfirmationIsValidOnline(LicenseConfirmation licenseConfirmation)
+    {
+        try
+        {
+            return Read<LicenseInfo>(Send(HttpMethod.Get, "check", licenseConfirmation.LicenseKey));
+        }
+        catch (LicenseKeyIsUnkownException)
+        {
+            File.Delete(ConfirmationFilePath);
+            throw new LicenseKeyIsNotValidByCheck();
+        }
+    }
+
+    public LicenseInfo? FetchLicenseInfoOnline(LicenseKey licenseKey)
+        => Read<LicenseInfo>(Send(HttpMethod.Get, "info", licenseKey.KeyString));
+
+    public void ActivateOnlineAndCreateLicenseConfirmationFile(LicenseKey licenseKey)
+    {
+        var licenseConfirmation = Read<LicenseConfirmation>(Send(HttpMethod.Post, "activate", licenseKey.KeyString))
+            ?? throw new HttpRequestException(Resources.CouldNotConnectToTheServerEitherTheServer);
+        licenseConfirmation.LicenseKey = licenseKey.KeyString;
+        licenseConfirmation.DeviceId = DeviceId;
+        File.WriteAllText(ConfirmationFilePath, JsonConvert.SerializeObject(licenseConfirmation));
+    }
+
+    private static T? Read<T>(string? json) where T : class
+        => json == null ? null : JsonConvert.DeserializeObject<T>(json);
+
+    private static string? Send(HttpMethod method, string action, string licenseKey)
+    {
+        var url = VersionHelper.ServerUrl + "license/" + action
+            + "?key=" + Uri.EscapeDataString(licenseKey) + "&device=" + Uri.EscapeDataString(DeviceId);
+        try
+        {
+            using var request = new HttpRequestMessage(method, url);
+            using var response = HttpClient.Send(request);
+            if (response.StatusCode == HttpStatusCode.NotFound)
+                throw new LicenseKeyIsUnkownException();
+            if (response.StatusCode == HttpStatusCode.Conflict)
+                throw new LicenseKeyIsCurrentlyAlreadyInUseByMultipleDevice();
+            response.EnsureSuccessStatusCode();
+            using var reader = new StreamReader(response.Content.ReadAsStream());
+            return reader.ReadToEnd();
+        }
+        catch (Exception exception) when (exception is HttpRequestException or TaskCanceledException)
+        {
+            Logging.Error(exception, "license/" + action);
+            return null;
+        }
+    }
 }

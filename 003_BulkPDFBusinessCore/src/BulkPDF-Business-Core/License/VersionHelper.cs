@@ -1,3 +1,5 @@
+using BulkPDF_Business_Core.Classes;
+
 namespace BulkPDF_Business_Core.License;
 
 public enum VersionChannel
@@ -8,7 +10,10 @@ public enum VersionChannel
 
 public static class VersionHelper
 {
-    public static string GetCrossPlatformChannelVersionUrl(string versionChannel) => throw new NotImplementedException();
+    internal static string ServerUrl => IniConfiguration.Instance.ServerUrl.TrimEnd('/') + "/";
 
-    public static string GetCrossPlatformUpdateFileName() => throw new NotImplementedException();
+    public static string GetCrossPlatformChannelVersionUrl(string versionChannel)
+        => ServerUrl + "download/" + Uri.EscapeDataString(versionChannel) + "/";
+
+    public static string GetCrossPlatformUpdateFileName() => "BulkPDFBusiness_CrossPlatform.zip";
 }
