@@ -1,0 +1,124 @@
+using System.Net;
+using System.Net.Sockets;
+using BulkPDF_Business_Client_Shared.Services;
+using BulkPDF_Business_Client_Shared.Workflows;
+using BulkPDF_Business_Core.Classes;
+using BulkPDF_Business_Core.CustomExceptions;
+using BulkPDF_Business_Core.License;
+using BulkPDF_Business_Core.PlatformSpecific.PlatformServices;
+using BulkPDF_Business_Core.Properties;
+using Newtonsoft.Json;
+using Stubs.VendorServer;
+
+namespace BulkPDF_Business.Tests;
+
+public class LicenseTests
+{
+    private const string WellFormedKey = "ABCDE-12345-FGHIJ-67890-KLMNO";
+
+    [Fact]
+    public void WithoutConfirmationFileTheLandingReportsDemoModeAndTheSupportCode()
+    {
+        var info = new DefaultLandingClientService().GetLicenseInfo();
+
+        Assert.True(info.IsDemo);
+        Assert.False(info.HasLicenseConfirmation);
+        Assert.StartsWith("DEMO-", info.SupportCode);
+        Assert.Equal(LicenseManager.Instance.SupportCode, info.SupportCode);
+    }
+
+    [Fact]
+    public void VerifyKeyReportsWrongStructureUnreachableServerAndUnknownKey()
+    {
+        var viewModel = new LicenseActivationViewModel(new DefaultLicenseActivationService()) { LicenseCode = "ABCDE-12345" };
+        viewModel.VerifyKey();
+        Assert.Equal(Resources.LicenseKeyStructureIsWrong, viewModel.StatusMessage);
+
+        viewModel.LicenseCode = WellFormedKey;
+        using (new StandIn(null))
+            viewModel.VerifyKey();
+        Assert.Equal(Resources.CouldNotConnectToTheServerEitherTheServer, viewModel.StatusMessage);
+
+        using (new StandIn(TestEnvironment.NewFolder()))
+        {
+            viewModel.VerifyKey();
+            Assert.Throws<LicenseKeyIsUnkownException>(() => new DefaultLicenseActivationService().ActivateLicense(new LicenseKey(WellFormedKey)));
+        }
+
+        Assert.Equal(Resources.LicenseKeyIsUnkown, viewModel.StatusMessage);
+        Assert.False(viewModel.CanActivateLicense);
+        Assert.False(File.Exists(LicenseManager.ConfirmationFilePath));
+    }
+
+    [Fact]
+    public void AConfirmationFileTheServerDoesNotBackLeavesDemoMode()
+    {
+        var deviceId = PlatformHelper.Current.GetDeviceId();
+        try
+        {
+            WriteConfirmation(DateTime.Now.AddDays(-1), deviceId);
+            Assert.Equal(Resources.TheLicenseKeyHasAlreadyExpired, new DefaultLandingClientService().GetLicenseInfo().Message);
+
+            WriteConfirmation(DateTime.Now.AddYears(1), "another device");
+            Assert.Equal(Resources.TheDeviceIDInTheLicenseConfirmationFileDoesNotMatchTheCurrentDeviceID, new DefaultLandingClientService().GetLicenseInfo().Message);
+
+            WriteConfirmation(DateTime.Now.AddYears(1), deviceId);
+            using (new StandIn(TestEnvironment.NewFolder()))
+            {
+                var info = new DefaultLandingClientService().GetLicenseInfo();
+                Assert.True(info.IsDemo);
+                Assert.Equal(Resources.LicenseKeyIsNotValidByCheck, info.Message);
+            }
+
+            Assert.True(LicenseManager.Instance.IsDemo);
+            Assert.False(File.Exists(LicenseManager.ConfirmationFilePath));
+        }
+        finally
+        {
+            File.Delete(LicenseManager.ConfirmationFilePath);
+        }
+    }
+
+    [Fact]
+    public async Task UpdateCheckReadsTheChannelVersionFromTheServer()
+    {
+        var root = TestEnvironment.NewFolder();
+        Directory.CreateDirectory(Path.Combine(root, "Beta"));
+        File.WriteAllText(Path.Combine(root, "Beta", "Version.txt"), "9.8.7\n");
+        var landing = new DefaultLandingClientService();
+
+        using var standIn = new StandIn(root);
+
+        Assert.Equal(nameof(VersionChannel.Stable), landing.VersionChannels[0]);
+        Assert.Equal("9.8.7", await landing.DownloadAvailableVersionAsync("Beta"));
+        await Assert.ThrowsAsync<HttpRequestException>(() => landing.DownloadAvailableVersionAsync("Stable"));
+        Assert.Equal(standIn.Url + "download/Beta/" + VersionHelper.GetCrossPlatformUpdateFileName(), landing.GetUpdateTarget("Beta"));
+    }
+
+    private static void WriteConfirmation(DateTime expireDate, string deviceId)
+        => File.WriteAllText(LicenseManager.ConfirmationFilePath, JsonConvert.SerializeObject(new LicenseConfirmation { LicenseKey = WellFormedKey, ExpireDate = expireDate, DeviceId = deviceId }));
+
+    private sealed class StandIn : IDisposable
+    {
+        private readonly string previousUrl = IniConfiguration.Instance.ServerUrl;
+        private readonly VendorServer? server;
+
+        public StandIn(string? root)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
+            listener.Stop();
+            server = root == null ? null : VendorServer.Start(Url, root);
+            IniConfiguration.Instance.ServerUrl = Url;
+        }
+
+        public string Url { get; }
+
+        public void Dispose()
+        {
+            server?.Dispose();
+            IniConfiguration.Instance.ServerUrl = previousUrl;
+        }
+    }
+}
