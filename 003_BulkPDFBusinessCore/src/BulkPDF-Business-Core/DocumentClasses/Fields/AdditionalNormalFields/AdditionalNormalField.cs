@@ -1,3 +1,4 @@
+using System.Drawing;
 using BulkPDF_Business_Core.Configuration;
 using PdfSharp.Pdf;
 
@@ -5,6 +6,8 @@ namespace BulkPDF_Business_Core.DocumentClasses.Fields.AdditionalNormalFields;
 
 public class AdditionalNormalField : SpecialField
 {
+    private static readonly SizeF FieldSize = new(150, 20);
+
     private TextBoxField normalFieldImposter = new();
 
     public AdditionalNormalField()
@@ -27,5 +30,27 @@ public class AdditionalNormalField : SpecialField
     public override bool ShouldSerializeFieldSetableOptions() => false;
 
     internal override void ApplyToDocument(PdfDocument document, Configuration20211011 configuration, int rowIndex)
-        => throw new NotImplementedException();
+    {
+        var page = SpecialFieldPage.GetPage(document, this);
+        var catalog = document.Internals.Catalog;
+        if (catalog.Elements.GetDictionary("/AcroForm") is not { } form)
+            catalog.Elements["/AcroForm"] = form = new PdfDictionary(document);
+        if (form.Elements.GetArray("/Fields") is not { } fields)
+            form.Elements["/Fields"] = fields = new PdfArray(document);
+        if (page.Elements.GetArray("/Annots") is not { } annotations)
+            page.Elements["/Annots"] = annotations = new PdfArray(document);
+
+        var widget = new PdfDictionary(document);
+        document.Internals.AddObject(widget);
+        widget.Elements.SetName("/FT", "/Tx");
+        widget.Elements.SetString("/T", NormalFieldImposter.Name);
+        widget.Elements.SetName("/Type", "/Annot");
+        widget.Elements.SetName("/Subtype", "/Widget");
+        widget.Elements.SetRectangle("/Rect", SpecialFieldPage.GetPdfRectangle(document, this, FieldSize));
+        widget.Elements.SetInteger("/F", 4);
+        widget.Elements["/P"] = page.Reference;
+        annotations.Elements.Add(widget.Reference!);
+        fields.Elements.Add(widget.Reference!);
+        new PDFSourceAcroforms().Fill(document, [(NormalFieldImposter, FieldSetableOptions.ValueSource.GetValue(configuration, rowIndex))]);
+    }
 }
