@@ -84,6 +84,18 @@ public class ServiceTests
     }
 
     [Fact]
+    public void HelpContentBuildsMailTargetsAndReadsTheShippedFiles()
+    {
+        var help = new DefaultHelpContentService();
+
+        Assert.Equal("mailto:support@vendor-site.example?subject=BulkPDF%20Business%20Support%20%5BDEMO-1%5D", help.CreateSupportMailTarget("DEMO-1"));
+        Assert.Contains(Logging.LogFilePath, help.CreateSupportFallbackMessage("DEMO-1"));
+        Assert.Equal("BulkPDFBusiness_en.pdf", Path.GetFileName(help.GetDocumentationFilePath()));
+        Assert.True(File.Exists(help.GetDocumentationFilePath()));
+        Assert.StartsWith("Legal notice", help.LoadLegalNoticeText().Trim());
+    }
+
+    [Fact]
     public async Task NotificationsShowCapAndDismiss()
     {
         var notifications = new DefaultClientNotificationService(2, TimeSpan.FromSeconds(1));
