@@ -51,7 +51,7 @@ public class LicenseTests
     }
 
     [Fact]
-    public void AConfirmationFileTheServerDoesNotBackLeavesDemoMode()
+    public void AConfirmationFileTheVendorDidNotSignLeavesDemoMode()
     {
         var deviceId = PlatformHelper.Current.GetDeviceId();
         try
@@ -63,15 +63,8 @@ public class LicenseTests
             Assert.Equal(Resources.TheDeviceIDInTheLicenseConfirmationFileDoesNotMatchTheCurrentDeviceID, new DefaultLandingClientService().GetLicenseInfo().Message);
 
             WriteConfirmation(DateTime.Now.AddYears(1), deviceId);
-            using (new StandIn(TestEnvironment.NewFolder()))
-            {
-                var info = new DefaultLandingClientService().GetLicenseInfo();
-                Assert.True(info.IsDemo);
-                Assert.Equal(Resources.LicenseKeyIsNotValidByCheck, info.Message);
-            }
-
+            Assert.True(new DefaultLandingClientService().GetLicenseInfo().IsDemo);
             Assert.True(LicenseManager.Instance.IsDemo);
-            Assert.False(File.Exists(LicenseManager.ConfirmationFilePath));
         }
         finally
         {

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
@@ -24,10 +25,13 @@ public sealed class LicenseConfirmation
     public DateTime ExpireDate { get; set; }
 
     public string DeviceId { get; set; } = string.Empty;
+
+    public string Signature { get; set; } = string.Empty;
 }
 
 public sealed class LicenseManager
 {
+    private const string VendorPublicKey = "MIIBIjANBgkqhkiG9w0BAQEFAAOCAQ8AMIIBCgKCAQEA0EEPjOcw3NC+OQxd+35EXfWwV3cld/SfuJ8G0YVn6ZMwZCfd3wCVr31EpDHclnfjSEVvsbNDibpGPh2BlFJBXbErS8Y239xY1f2LMYpnZPKchnXwdXH7p+ajF2D6sMtQbBiCM9Wnc2QkT2lrllD869aLFnXSMbETIr2CVYZZ253+9gVWt6IGQiEJv83i2LhAHb6VNzG5B83uHMIFd6ZwhX+CwoWdRaxi23yZy1ONLIVYnYhZM/fVmiMZl+wWS00sXtyKsdVBfavPDArzPC9rjmhaIikCMvWLqTx8WlJ+nbIeUrtEDAC22jDT1R0wks7k+GeXjQdkVoadNxKBPvAoewIDAQAB";
     private static readonly HttpClient HttpClient = new() { Timeout = TimeSpan.FromSeconds(5) };
     private readonly Lazy<string> demoSupportCode = new(() => "DEMO-" + Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(DeviceId)))[..10]);
     private string supportCode = string.Empty;
@@ -88,7 +92,7 @@ public sealed class LicenseManager
             throw new LicenseKeyAlreadyExpiredException();
         if (licenseConfirmation.DeviceId != DeviceId)
             throw new LicenseConfirmationDeviceIdDoesNotMatchWithTheCurrentOneException();
-        return licenseConfirmation;
+        return IsSignedByVendor(licenseConfirmation) ? licenseConfirmation : null;
     }
 
     public LicenseInfo? CheckIfLicenseConfirmationIsValidOnline(LicenseConfirmation licenseConfirmation)
@@ -113,10 +117,28 @@ public sealed class LicenseManager
             ?? throw new HttpRequestException(Resources.CouldNotConnectToTheServerEitherTheServer);
         licenseConfirmation.LicenseKey = licenseKey.KeyString;
         licenseConfirmation.DeviceId = DeviceId;
+        if (!IsSignedByVendor(licenseConfirmation))
+            throw new LicenseKeyIsNotValidByCheck();
         File.WriteAllText(ConfirmationFilePath, JsonConvert.SerializeObject(licenseConfirmation));
     }
 
-    private static T? Read<T>(string? json) where T : class
+    private static bool IsSignedByVendor(LicenseConfirmation licenseConfirmation)
+    {
+        using var rsa = RSA.Create();
+        rsa.ImportSubjectPublicKeyInfo(Convert.FromBase64String(VendorPublicKey), out _);
+        var data = Encoding.UTF8.GetBytes(licenseConfirmation.LicenseKey + "|" + licenseConfirmation.DeviceId + "|"
+            + licenseConfirmation.ExpireDate.ToString("O", CultureInfo.InvariantCulture));
+        try
+        {
+            return rsa.VerifyData(data, Convert.FromBase64String(licenseConfirmation.Signature), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        }
+        catch (FormatException)
+        {
+            return false;
+        }
+    }
+
+        private static T? Read<T>(string? json) where T : class
         => json == null ? null : JsonConvert.DeserializeObject<T>(json);
 
     private static string? Send(HttpMethod method, string action, string licenseKey)
