@@ -10,5 +10,18 @@ public class ReversedExcel : DataSetDataSource
     {
     }
 
-    protected override DataSet LoadDataSet() => throw new NotImplementedException();
+    protected override DataSet LoadDataSet()
+    {
+        var dataSet = new DataSet();
+        foreach (var (name, rows) in Excel.ReadSheets(FilePath))
+        {
+            var columnCount = rows.Count == 0 ? 0 : rows.Max(x => x.Length);
+            var columns = Enumerable.Range(0, columnCount)
+                .Select(column => rows.Select(row => column < row.Length ? row[column] : null).ToArray())
+                .ToList();
+            Excel.AddTable(dataSet, name, columns);
+        }
+
+        return dataSet;
+    }
 }

@@ -15,7 +15,17 @@ public abstract class DataSetDataSource : IDataSource
 
     public string FilePath { get; set; }
 
-    public void Open() => dataSet ??= LoadDataSet();
+    public void Open()
+    {
+        try
+        {
+            dataSet ??= LoadDataSet();
+        }
+        catch (Exception exception) when (exception is not NotSupportedException)
+        {
+            throw new InvalidOperationException("The data source could not be opened: " + FilePath, exception);
+        }
+    }
 
     public void Close()
     {
