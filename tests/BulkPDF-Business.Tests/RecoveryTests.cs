@@ -7,12 +7,66 @@ using BulkPDF_Business_Core.DataSource;
 using BulkPDF_Business_Core.DocumentClasses.Fields;
 using BulkPDF_Business_Core.FilenameGenerator;
 using Newtonsoft.Json.Linq;
+using PdfSharp.Pdf.IO;
 
 namespace BulkPDF_Business.Tests;
 
 public class RecoveryTests
 {
     private static readonly Text Texts = new();
+
+    [Fact]
+    public async Task MovedPdfLoadsAfterTheUserPicksItAndIsSavedWithTheNewPath()
+    {
+        var folder = TestEnvironment.NewFolder();
+        var configPath = Path.Combine(folder, "c.BulkPDF");
+        TestForms.CreateSession(folder, new { Name = "Ann" }).SaveConfiguration(configPath);
+        var moved = Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "moved")).FullName, "form.pdf");
+        File.Move(Path.Combine(folder, "form.pdf"), moved);
+        var dialogs = new Dialogs(async model =>
+        {
+            await model.ChooseCommand.ExecuteAsync(null);
+            model.ContinueCommand.Execute(null);
+        });
+
+        var result = await Coordinator(dialogs, moved).LoadAsync(configPath, folder);
+
+        Assert.Equal(moved, result.Configuration.PDFSource!.SourceFilePath);
+        Assert.Equal(moved, ConfigurationRepairDocument.Read(configPath, folder, null).References.Single(x => x.IsPdf).StoredPath);
+        var session = new BulkPdfClientSession();
+        session.AcceptRecoveredConfiguration(result);
+        Assert.Same(result.Configuration, session.Configuration);
+        Assert.Equal(configPath, session.ConfigurationFilePath);
+        Assert.False(session.HasUnsavedChanges);
+    }
+
+    [Fact]
+    public async Task PasswordProtectedPdfAsksForThePasswordAndCancellingReturnsNull()
+    {
+        var folder = TestEnvironment.NewFolder();
+        var configPath = Path.Combine(folder, "c.BulkPDF");
+        TestForms.CreateSession(folder, new { Name = "Ann" }).SaveConfiguration(configPath);
+        var form = Path.Combine(folder, "form.pdf");
+        using (var document = PdfReader.Open(form, PdfDocumentOpenMode.Modify))
+        {
+            document.SecuritySettings.UserPassword = "pw";
+            document.Save(form + ".new");
+        }
+
+        File.Move(form + ".new", form, overwrite: true);
+        var dialogs = new Dialogs(async model =>
+        {
+            Assert.True(model.NeedsPassword);
+            await model.EnterPasswordCommand.ExecuteAsync(null);
+            model.ContinueCommand.Execute(null);
+        });
+
+        Assert.Null(await Coordinator(new Dialogs(model => Task.Run(model.Cancel))).LoadAsync(configPath, folder));
+        var result = await Coordinator(dialogs, password: "pw").LoadAsync(configPath, folder);
+
+        Assert.Equal("pw", result.Configuration.PDFSource!.Password);
+        Assert.Equal("Name", result.Configuration.NormalFields[0].Name);
+    }
 
     [Fact]
     public async Task RemovingAMissingColumnDropsItsMappings()
@@ -31,7 +85,7 @@ public class RecoveryTests
             return Task.CompletedTask;
         });
 
-        var result = await new ConfigurationRecoveryCoordinator(dialogs, _ => Task.FromResult(""), () => Task.FromResult(""), Texts).LoadAsync(configPath, folder, "secret");
+        var result = await Coordinator(dialogs).LoadAsync(configPath, folder, "secret");
 
         Assert.Equal(1, dialogs.Shown);
         var session = new BulkPdfClientSession();
@@ -54,7 +108,7 @@ public class RecoveryTests
         var configPath = Path.Combine(folder, "c.BulkPDF");
         File.WriteAllText(configPath, json.ToString());
 
-        var result = await new ConfigurationRecoveryCoordinator(new Dialogs(_ => Task.CompletedTask), _ => Task.FromResult(""), () => Task.FromResult(""), Texts).LoadAsync(configPath, folder);
+        var result = await Coordinator(new Dialogs(_ => Task.CompletedTask)).LoadAsync(configPath, folder);
 
         Assert.Equal("name", Assert.Single(result.Configuration.NormalFields).Name);
         Assert.Equal([1, 2, 3], ((PartsFilenameGenerator)result.Configuration.FilenameGenerator!).Parts.Select(x => x.Identifer));
@@ -77,6 +131,9 @@ public class RecoveryTests
         File.WriteAllText(configPath, """{"A":"x.json","B":"x.json"}""");
         Assert.Throws<InvalidOperationException>(() => service.ReplaceBrokenPathInConfiguration(configPath, "x.json", "y.json"));
     }
+
+    private static ConfigurationRecoveryCoordinator Coordinator(Dialogs dialogs, string pick = "", string password = "")
+        => new(dialogs, _ => Task.FromResult(pick), () => Task.FromResult(password), Texts);
 
     private static Configuration20211011 MappedConfiguration()
     {

@@ -92,11 +92,7 @@ public sealed class ConfigurationRepairDocument
     {
         var document = (JObject)root.DeepClone();
         var issues = new List<ConfigurationLoadIssue>();
-        var settings = new JsonSerializerSettings
-        {
-            TypeNameHandling = ConfigurationSerializer.Settings.TypeNameHandling,
-            ObjectCreationHandling = ConfigurationSerializer.Settings.ObjectCreationHandling
-        };
+        var settings = new JsonSerializerSettings(ConfigurationSerializer.Settings);
         var failedPaths = new List<string>();
         settings.Error += (_, args) =>
         {
