@@ -143,9 +143,10 @@ public sealed partial class BulkPdfClientSession : ObservableObject
         var hasSelectedTableName = !string.IsNullOrWhiteSpace(selectedTableName);
         if (hasSelectedTableName && dataSource is Excel or ReversedExcel or JSON or XML or MSAccess or MSAccessQuery)
         {
-            DataSourceOperationGuard.ExecuteWithOpenedDataSource(
+            if (!DataSourceOperationGuard.ExecuteWithOpenedDataSource(
                 new Configuration20211011 { DataSource = dataSource },
-                () => dataSource.GetTableNames().ToList());
+                () => dataSource.GetTableNames().ToList()).Contains(selectedTableName))
+                return;
         }
 
         if (string.IsNullOrWhiteSpace(selectedTableName)
