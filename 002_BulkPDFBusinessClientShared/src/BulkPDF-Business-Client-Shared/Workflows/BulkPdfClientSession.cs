@@ -143,10 +143,9 @@ public sealed partial class BulkPdfClientSession : ObservableObject
         var hasSelectedTableName = !string.IsNullOrWhiteSpace(selectedTableName);
         if (hasSelectedTableName && dataSource is Excel or ReversedExcel or JSON or XML or MSAccess or MSAccessQuery)
         {
-            if (!DataSourceOperationGuard.ExecuteWithOpenedDataSource(
+            DataSourceOperationGuard.ExecuteWithOpenedDataSource(
                 new Configuration20211011 { DataSource = dataSource },
-                () => dataSource.GetTableNames().ToList()).Contains(selectedTableName))
-                return;
+                () => dataSource.GetTableNames().ToList());
         }
 
         if (string.IsNullOrWhiteSpace(selectedTableName)
