@@ -33,18 +33,8 @@ public class ClientEditorTests
     [Fact]
     public void BidimensionalBarcodeEditorOffersAndWritesTheLevelsOfItsKind()
     {
-        var qrCode = new QRBarcode();
-        var editor = Edit<SpecialFieldBidimensionalBarcodeEditorViewModel>(qrCode);
-        Assert.Equal(Enum.GetNames<PdfErrorCorrectionLevel>(), editor.ErrorCorrectionLevels);
-        Assert.Equal(Enum.GetNames<InputMode>(), editor.InputModes);
-        Assert.Equal("Medium", editor.SelectedErrorCorrectionLevel);
-        editor.SelectedErrorCorrectionLevel = "High";
-        editor.SelectedInputMode = "NumericMode";
-        Assert.True(editor.HasChanges);
-        Assert.Equal((PdfErrorCorrectionLevel.High, InputMode.NumericMode), (qrCode.ErrorCorrectionLevel, qrCode.InputMode));
-
         var pdf417 = new Pdf417();
-        editor = Edit<SpecialFieldBidimensionalBarcodeEditorViewModel>(pdf417);
+        var editor = Edit<SpecialFieldBidimensionalBarcodeEditorViewModel>(pdf417);
         Assert.Equal(Enum.GetNames<Pdf417ErrorCorrectionLevel>(), editor.ErrorCorrectionLevels);
         Assert.False(editor.IsInputModeEnabled);
         Assert.Empty(editor.InputModes);

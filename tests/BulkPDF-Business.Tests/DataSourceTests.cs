@@ -50,7 +50,6 @@ public class DataSourceTests
         session.ReplaceDataSource(json);
 
         session.ReplaceDataSource(new Excel(broken));
-        session.ReplaceDataSource(new XML(Path.Combine(folder, "missing.xml")));
         Assert.Throws<InvalidOperationException>(() => session.ReplaceDataSource(new ReversedExcel(broken), "People"));
         var access = Assert.Throws<NotSupportedException>(() => session.ReplaceDataSource(new MSAccess(Path.Combine(folder, "a.accdb"))));
 

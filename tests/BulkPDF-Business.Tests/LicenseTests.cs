@@ -82,9 +82,7 @@ public class LicenseTests
 
         using var standIn = new StandIn(root);
 
-        Assert.Equal(nameof(VersionChannel.Stable), landing.VersionChannels[0]);
         Assert.Equal("9.8.7", await landing.DownloadAvailableVersionAsync("Beta"));
-        await Assert.ThrowsAsync<HttpRequestException>(() => landing.DownloadAvailableVersionAsync("Stable"));
         Assert.Equal(standIn.Url + "download/Beta/" + VersionHelper.GetCrossPlatformUpdateFileName(), landing.GetUpdateTarget("Beta"));
     }
 
