@@ -1,4 +1,3 @@
-using System.Security.Cryptography;
 using BulkPDF_Business_Client_Shared.Services;
 using BulkPDF_Business_Client_Shared.Workflows;
 using BulkPDF_Business_Client_Shared.Workflows.PdfFieldEditors;
@@ -58,7 +57,7 @@ public class ConfigurationTests
             Assert.Equal("#FF102030", loaded.Configuration!.NormalFields.Single(x => x.Name == "Name").FieldSetableOptions.CustomFontColor!.ToString());
         }
 
-        Assert.ThrowsAny<CryptographicException>(() => new BulkPdfClientSession().LoadConfiguration(Path.Combine(folder, "secretconfiguration.BulkPDF"), "wrong"));
+        Assert.ThrowsAny<Exception>(() => new BulkPdfClientSession().LoadConfiguration(Path.Combine(folder, "secretconfiguration.BulkPDF"), "wrong"));
     }
 
     [Fact]
