@@ -1,11 +1,15 @@
+using System.Reflection;
+using System.Runtime.Loader;
 using System.Xml.Linq;
 using BulkPDF_Business_Client_Shared.Services;
 using BulkPDF_Business_Core.DataSource;
 using BulkPDF_Business_Core.DocumentClasses;
 using BulkPDF_Business_Core.DocumentClasses.Fields;
 using BulkPDF_Business_Core.FilenameGenerator;
+using BulkPDF_Business_Core.PlatformSpecific.PlatformServices;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
+using PdfSharp.WPFonts;
 
 namespace BulkPDF_Business.Tests;
 
@@ -63,6 +67,26 @@ public class FillTests
         using var document = PdfReader.Open(protectedFile, "secret", PdfDocumentOpenMode.Import);
         Assert.True(document.AcroForm!.Fields["Name"]!.ReadOnly);
         Assert.False(document.AcroForm.Fields["City"]!.ReadOnly);
+    }
+
+    // PDFsharp's font settings are process-wide: the lookup and the fill run on fresh copies of the assemblies.
+    [Fact]
+    public void FontLookupBeforeTheFirstFillLeavesTheFillWorking()
+    {
+        var tests = new IsolatedLoadContext().LoadFromAssemblyPath(typeof(FillTests).Assembly.Location);
+        var lookUpFontsThenFill = tests.GetType(typeof(FillTests).FullName!)!.GetMethod(nameof(LookUpFontsThenFill))!;
+        Assert.Equal("Ann", lookUpFontsThenFill.Invoke(null, [TestEnvironment.NewFolder()]));
+    }
+
+    public static string LookUpFontsThenFill(string folder)
+    {
+        var fontPath = Path.Combine(folder, "font.ttf");
+        File.WriteAllBytes(fontPath, FontDataHelper.SegoeWP);
+        Assert.NotEmpty(PlatformHelper.Current.GetFontsFromFile(fontPath, "Ann", CustomFontOriginType.User));
+        var session = TestForms.CreateSession(folder, Rows[0]);
+        session.FillAsync().GetAwaiter().GetResult();
+        Assert.True(session.ProcessedPdfFiles[0].Succeed, session.ProcessedPdfFiles[0].Message);
+        return TestForms.ReadValues(Path.Combine(folder, "out", "BulkPDF_1.pdf"))["Name"];
     }
 
     [Fact]
@@ -138,6 +162,15 @@ public class FillTests
             var datasets = document.Internals.Catalog.Elements.GetDictionary("/AcroForm")!.Elements.GetArray("/XFA")!.Elements.GetDictionary(3)!;
             var data = XElement.Parse(System.Text.Encoding.UTF8.GetString(datasets.Stream.UnfilteredValue)).Descendants("form1").Single();
             Assert.Equal(row == 1 ? "Ann1" : "Bob0", data.Element("Name")!.Value + data.Element("Agree")!.Value);
+        }
+    }
+
+    private sealed class IsolatedLoadContext() : AssemblyLoadContext(nameof(IsolatedLoadContext))
+    {
+        protected override Assembly? Load(AssemblyName assemblyName)
+        {
+            var path = Path.Combine(AppContext.BaseDirectory, assemblyName.Name + ".dll");
+            return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
         }
     }
 }

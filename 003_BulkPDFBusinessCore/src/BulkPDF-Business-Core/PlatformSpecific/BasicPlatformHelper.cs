@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Runtime.CompilerServices;
 using BulkPDF_Business_Core.DocumentClasses;
 using DeviceId;
 using PdfSharp.Drawing;
@@ -42,6 +43,7 @@ public class BasicPlatformHelper
     {
         if (!File.Exists(filePath))
             return [];
+        RuntimeHelpers.RunClassConstructor(typeof(PdfFonts).TypeHandle);
         var glyphTypeface = new XGlyphTypeface(XFontSource.CreateFromFile(filePath));
         var font = new XFont(glyphTypeface, 8, null, null);
         if ((compatibleText ?? string.Empty).EnumerateRunes().Any(rune => GlyphHelper.GlyphIndexFromCodePoint(rune.Value, font) == 0))
