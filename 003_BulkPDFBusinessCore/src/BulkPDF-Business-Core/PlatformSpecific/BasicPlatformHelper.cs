@@ -11,7 +11,7 @@ public class BasicPlatformHelper
 {
     public virtual string PlatformName => "CrossPlatform";
 
-    public virtual string ApplicationDataDirectoryPath => Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+    public virtual string ApplicationDataDirectoryPath => Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create);
 
     public virtual string FontsDirectoryPath => Environment.GetFolderPath(Environment.SpecialFolder.Fonts);
 
