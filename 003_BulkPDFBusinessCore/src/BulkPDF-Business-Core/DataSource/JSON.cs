@@ -1,5 +1,6 @@
 using System.Data;
 using BulkPDF_Business_Core.DataSources;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace BulkPDF_Business_Core.DataSource;
@@ -14,7 +15,8 @@ public class JSON : DataSetDataSource
     protected override DataSet LoadDataSet()
     {
         var dataSet = new DataSet();
-        foreach (var property in JObject.Parse(File.ReadAllText(FilePath)).Properties().Where(x => x.Value is JArray))
+        using var reader = new JsonTextReader(new StreamReader(FilePath)) { DateParseHandling = DateParseHandling.None };
+        foreach (var property in JObject.Load(reader).Properties().Where(x => x.Value is JArray))
         {
             var table = dataSet.Tables.Add(property.Name);
             foreach (var record in property.Value.OfType<JObject>())
