@@ -20,6 +20,7 @@ public sealed partial class NormalFieldListComboBoxEditorViewModel : NormalField
     {
       FormValues.Add(value);
     }
+    Initialize(InitializeFromFieldValueSource);
 
     SelectFont = new SelectFontEditorViewModel(
       "Font",
