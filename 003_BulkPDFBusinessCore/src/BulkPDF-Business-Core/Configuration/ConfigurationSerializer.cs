@@ -24,27 +24,29 @@ public sealed class ConfigurationSerializer
 
         if (configuration.PDFSource != null)
         {
-            configuration.PDFSource.SourceFilePath = Path.GetFullPath(configuration.PDFSource.SourceFilePath);
+            var storedPath = configuration.PDFSource.SourceFilePath;
+            configuration.PDFSource.SourceFilePath = Path.GetFullPath(storedPath);
             try
             {
                 configuration.PDFSource.GetFields();
             }
             catch (Exception exception)
             {
-                throw new FileCouldNotBeLoadedPDFException(configuration.PDFSource.SourceFilePath, exception);
+                throw new FileCouldNotBeLoadedPDFException(storedPath, exception);
             }
         }
 
         if (configuration.DataSource != null)
         {
-            configuration.DataSource.FilePath = Path.GetFullPath(configuration.DataSource.FilePath);
+            var storedPath = configuration.DataSource.FilePath;
+            configuration.DataSource.FilePath = Path.GetFullPath(storedPath);
             try
             {
                 configuration.DataSource.Open();
             }
             catch (Exception exception)
             {
-                throw new FileCouldNotBeLoadedSpreadsheetException(configuration.DataSource.FilePath, exception);
+                throw new FileCouldNotBeLoadedSpreadsheetException(storedPath, exception);
             }
             finally
             {
