@@ -5,6 +5,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text.RegularExpressions;
 using BulkPDF_Business_Client_Shared.Services;
 using BulkPDF_Business_Client_Shared.Workflows;
+using BulkPDF_Business_Client_Shared.Workflows.PdfFieldEditors;
 using BulkPDF_Business_Core.DataSource;
 using BulkPDF_Business_Core.DocumentClasses;
 using BulkPDF_Business_Core.DocumentClasses.Fields;
@@ -94,6 +95,26 @@ public class SpecialFieldTests
         await session.FillAsync();
         Assert.Equal([true, false], session.ProcessedPdfFiles.Select(x => x.Succeed));
         Assert.True(configuration.SpecialFields[0].ErrorOccured);
+    }
+
+    [Fact]
+    public async Task TwoAddedTextFieldsEachHoldTheirOwnValue()
+    {
+        var folder = TestEnvironment.NewFolder();
+        var session = TestForms.CreateSession(folder, FillTests.Rows[0]);
+        foreach (var value in new[] { "first", "second" })
+        {
+            var added = new AdditionalNormalField { Position = new PointF(300, 100) };
+            var editor = (SpecialFieldAdditionalEditorViewModel)PdfFieldEditorFactory.CreateSpecialFieldEditor(added, [], false, new FakeEditorSupport());
+            ((NormalFieldTextEditorViewModel)editor.NestedEditor).ValueSource.Constant = value;
+            session.Configuration!.SpecialFields.Add(added);
+        }
+
+        await session.FillAsync();
+
+        using var document = PdfReader.Open(Path.Combine(folder, "out", "BulkPDF_1.pdf"), PdfDocumentOpenMode.Import);
+        var fields = document.AcroForm!.Elements.GetArray("/Fields")!.Elements;
+        Assert.Equal(["Ann", "first", "second"], new[] { 0, 5, 6 }.Select(i => ((PdfDictionary)((PdfReference)fields[i]).Value).Elements.GetString("/V")));
     }
 
     private static string CreateFormWithSignatureField(string folder)

@@ -130,7 +130,7 @@ public class PDFSourceAcroforms : PDFSource
         => widget.Elements.GetDictionary("/AP")?.Elements.GetDictionary("/N")?.Elements.KeyNames
             .Select(x => x.Value).FirstOrDefault(x => x != "/Off") ?? "/Yes";
 
-    private static void SetValue(PdfDocument document, PdfDictionary dictionary, NormalField field, string value)
+    internal static void SetValue(PdfDocument document, PdfDictionary dictionary, NormalField field, string value)
     {
         var widgets = GetWidgets(dictionary);
         switch (field)

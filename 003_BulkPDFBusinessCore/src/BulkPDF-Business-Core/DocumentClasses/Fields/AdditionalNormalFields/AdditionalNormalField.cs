@@ -51,6 +51,6 @@ public class AdditionalNormalField : SpecialField
         widget.Elements["/P"] = page.Reference;
         annotations.Elements.Add(widget.Reference!);
         fields.Elements.Add(widget.Reference!);
-        new PDFSourceAcroforms().Fill(document, [(NormalFieldImposter, FieldSetableOptions.ValueSource.GetValue(configuration, rowIndex))]);
+        PDFSourceAcroforms.SetValue(document, widget, NormalFieldImposter, FieldSetableOptions.ValueSource.GetValue(configuration, rowIndex));
     }
 }
