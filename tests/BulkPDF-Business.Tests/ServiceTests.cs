@@ -44,17 +44,17 @@ public class ServiceTests
         var lifecycle = new DefaultClientLifecycleService();
         var autosavePath = Path.Combine(StaticHelperCore.WorkingDirectoryPath, "Autosave.BulkPDF");
         var outputPath = TestEnvironment.NewFolder();
-        var saved = new BulkPdfClientSession();
-        saved.CreateNewConfiguration();
-        saved.SetOutputFolder(outputPath);
-        saved.SaveConfiguration(autosavePath);
+        File.WriteAllText(autosavePath, "stale");
+        var edited = new BulkPdfClientSession();
+        edited.CreateNewConfiguration();
+        edited.SetOutputFolder(outputPath);
 
-        Assert.True(lifecycle.AutosaveConfigurationExists);
+        lifecycle.StartAutosaveMaintenance(edited);
         var session = new BulkPdfClientSession();
-        lifecycle.LoadAutosaveConfiguration(session);
+        Assert.True(SpinWait.SpinUntil(() => Record.Exception(() => lifecycle.LoadAutosaveConfiguration(session)) == null, TimeSpan.FromSeconds(10)));
         Assert.Equal(outputPath, session.Configuration!.OutputPath);
-        lifecycle.StartAutosaveMaintenance(session);
-        Assert.False(lifecycle.AutosaveConfigurationExists);
+        Assert.True(edited.HasUnsavedChanges);
+        Assert.Null(edited.ConfigurationFilePath);
 
         lifecycle.MarkFirstUseCompleted();
         IniConfiguration.Instance.HasBeenClosedNormally = false;

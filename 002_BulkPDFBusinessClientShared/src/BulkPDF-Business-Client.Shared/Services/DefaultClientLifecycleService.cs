@@ -1,6 +1,7 @@
 using BulkPDF_Business_Client_Shared.Workflows;
 using BulkPDF_Business_Core;
 using BulkPDF_Business_Core.Classes;
+using BulkPDF_Business_Core.Configuration;
 using BulkPDF_Business_Core.License;
 
 namespace BulkPDF_Business_Client_Shared.Services;
@@ -8,6 +9,7 @@ namespace BulkPDF_Business_Client_Shared.Services;
 public sealed class DefaultClientLifecycleService : IClientLifecycleService
 {
     private const string CloseApplicationTag = "CLOSEAPPLICATION";
+    private static readonly TimeSpan AutosaveInterval = TimeSpan.FromSeconds(30);
     private static string AutosaveConfigurationFilePath
         => Path.Combine(StaticHelperCore.WorkingDirectoryPath, "Autosave.BulkPDF");
 
@@ -51,9 +53,23 @@ public sealed class DefaultClientLifecycleService : IClientLifecycleService
     }
 
     public void StartAutosaveMaintenance(BulkPdfClientSession session)
-        => StaticHelperCore.TryCatchLogAndIgnore(() =>
+    {
+        StaticHelperCore.TryCatchLogAndIgnore(() =>
         {
             if (File.Exists(AutosaveConfigurationFilePath))
                 File.Delete(AutosaveConfigurationFilePath);
         });
+        Task.Run(async () =>
+        {
+            while (true)
+            {
+                StaticHelperCore.TryCatchLogAndIgnore(() =>
+                {
+                    if (session.HasUnsavedChanges && session.Configuration is { } configuration)
+                        File.WriteAllText(AutosaveConfigurationFilePath, ConfigurationSerializer.Instance.Serialize(configuration));
+                });
+                await Task.Delay(AutosaveInterval).ConfigureAwait(false);
+            }
+        });
+    }
 }
