@@ -2,12 +2,17 @@ using System.Net;
 using System.Net.Sockets;
 using BulkPDF_Business_Client_Shared.Services;
 using BulkPDF_Business_Client_Shared.Workflows;
+using BulkPDF_Business_Core;
 using BulkPDF_Business_Core.Classes;
 using BulkPDF_Business_Core.CustomExceptions;
 using BulkPDF_Business_Core.License;
 using BulkPDF_Business_Core.PlatformSpecific.PlatformServices;
 using BulkPDF_Business_Core.Properties;
 using Newtonsoft.Json;
+using PdfSharp.Drawing;
+using PdfSharp.Fonts;
+using PdfSharp.Pdf;
+using PdfSharp.Pdf.IO;
 using Stubs.VendorServer;
 
 namespace BulkPDF_Business.Tests;
@@ -15,6 +20,8 @@ namespace BulkPDF_Business.Tests;
 public class LicenseTests
 {
     private const string WellFormedKey = "ABCDE-12345-FGHIJ-67890-KLMNO";
+
+    private static string ConfirmationFilePath => Path.Combine(StaticHelperCore.WorkingDirectoryPath, "LicenseConfirmation.json");
 
     [Fact]
     public void WithoutConfirmationFileTheLandingReportsDemoModeAndTheSupportCode()
@@ -47,7 +54,7 @@ public class LicenseTests
 
         Assert.Equal(Resources.LicenseKeyIsUnkown, viewModel.StatusMessage);
         Assert.False(viewModel.CanActivateLicense);
-        Assert.False(File.Exists(LicenseManager.ConfirmationFilePath));
+        Assert.False(File.Exists(ConfirmationFilePath));
     }
 
     [Fact]
@@ -68,8 +75,31 @@ public class LicenseTests
         }
         finally
         {
-            File.Delete(LicenseManager.ConfirmationFilePath);
+            File.Delete(ConfirmationFilePath);
         }
+    }
+
+    [Fact]
+    public async Task WithoutConfirmationFileEachPageOfAFilledPdfCarriesTheDemoMark()
+    {
+        var folder = TestEnvironment.NewFolder();
+        var session = TestForms.CreateSession(folder, FillTests.Rows[0]);
+        using (var form = PdfReader.Open(session.Configuration!.PDFSource!.SourceFilePath, PdfDocumentOpenMode.Modify))
+        {
+            form.AddPage();
+            form.Save(form.FullPath);
+        }
+
+        Assert.True(new DefaultLandingClientService().GetLicenseInfo().IsDemo);
+        await session.FillAsync();
+
+        var path = Path.Combine(folder, "out", "BulkPDF_1.pdf");
+        Assert.Equal("Ann", TestForms.ReadValues(path)["Name"]);
+        var font = new XFont("Segoe WP", 24, XFontStyleEx.Regular, new XPdfFontOptions(PdfFontEncoding.Unicode));
+        var mark = "<" + string.Concat("BulkPDF Business Demo".Select(x => GlyphHelper.GlyphIndexFromCodePoint(x, font).ToString("X4"))) + "> Tj";
+        using var document = PdfReader.Open(path, PdfDocumentOpenMode.Import);
+        Assert.Equal(2, document.PageCount);
+        Assert.All<PdfPage>(document.Pages, page => Assert.Contains(mark, page.Contents.CreateSingleContent().Stream.ToString()));
     }
 
     [Fact]
@@ -87,7 +117,7 @@ public class LicenseTests
     }
 
     private static void WriteConfirmation(DateTime expireDate, string deviceId)
-        => File.WriteAllText(LicenseManager.ConfirmationFilePath, JsonConvert.SerializeObject(new LicenseConfirmation { LicenseKey = WellFormedKey, ExpireDate = expireDate, DeviceId = deviceId }));
+        => File.WriteAllText(ConfirmationFilePath, JsonConvert.SerializeObject(new LicenseConfirmation { LicenseKey = WellFormedKey, ExpireDate = expireDate, DeviceId = deviceId }));
 
     private sealed class StandIn : IDisposable
     {

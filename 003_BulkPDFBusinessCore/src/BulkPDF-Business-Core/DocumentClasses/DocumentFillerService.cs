@@ -3,7 +3,9 @@ using BulkPDF_Business_Core.Configuration;
 using BulkPDF_Business_Core.DocumentClasses.Fields;
 using BulkPDF_Business_Core.DocumentClasses.Security;
 using BulkPDF_Business_Core.FilenameGenerator;
+using BulkPDF_Business_Core.License;
 using BulkPDF_Business_Core.PlatformSpecific.PlatformServices;
+using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 
@@ -11,6 +13,8 @@ namespace BulkPDF_Business_Core.DocumentClasses;
 
 public static partial class DocumentFillerService
 {
+    private const string DemoMark = "BulkPDF Business Demo";
+
     public static void FillPDFAndSave(
         Configuration20211011 configuration,
         Action<int, int, string>? progressCallback,
@@ -96,10 +100,21 @@ public static partial class DocumentFillerService
         pdfSource.Fill(document, values);
         foreach (var specialField in configuration.SpecialFields)
             specialField.ApplyToDocument(document, configuration, rowIndex);
+        if (LicenseManager.Instance.IsDemo)
+            DrawDemoMark(document);
         Encrypt(document, configuration, rowIndex);
         foreach (var signatureField in configuration.NormalFields.OfType<SignatureField>().Where(x => !string.IsNullOrEmpty(x.SignaturFilePath)))
             signatureField.ApplyToDocument(document);
         document.Save(filePath);
+    }
+
+    private static void DrawDemoMark(PdfDocument document)
+    {
+        foreach (var page in document.Pages)
+        {
+            using var graphics = XGraphics.FromPdfPage(page);
+            graphics.DrawString(DemoMark, PdfFonts.Get(null, 24), XBrushes.Red, new XRect(0, 0, page.Width.Point, page.Height.Point), XStringFormats.BottomCenter);
+        }
     }
 
     private static void Encrypt(PdfDocument document, Configuration20211011 configuration, int rowIndex)

@@ -46,7 +46,7 @@ public sealed class LicenseManager
         set => supportCode = value;
     }
 
-    public bool IsDemo { get; set; } = true;
+    public bool IsDemo { get; internal set; } = true;
 
     private static string DeviceId => PlatformHelper.Current.GetDeviceId();
 
