@@ -110,10 +110,11 @@ public static partial class DocumentFillerService
 
     private static void DrawDemoMark(PdfDocument document)
     {
+        var font = PdfFonts.Get(null, 24);
         foreach (var page in document.Pages)
         {
             using var graphics = XGraphics.FromPdfPage(page);
-            graphics.DrawString(DemoMark, PdfFonts.Get(null, 24), XBrushes.Red, new XRect(0, 0, page.Width.Point, page.Height.Point), XStringFormats.BottomCenter);
+            graphics.DrawString(DemoMark, font, XBrushes.Red, new XRect(0, 0, page.Width.Point, page.Height.Point), XStringFormats.BottomCenter);
         }
     }
 
