@@ -14,8 +14,8 @@ public class DataSourceTests
         DateTime ann = new(2024, 3, 5), bob = new(1990, 12, 24);
         IDataSource[] sources =
         [
-            new Excel(TestWorkbook.Write(Path.Combine(folder, "a.xlsx"), ("People", [["Name", "Birthday"], ["Ann", ann], ["Bob", bob]]), ("Other", [["Id"], ["7"]]))),
-            new ReversedExcel(TestWorkbook.Write(Path.Combine(folder, "r.xlsx"), ("People", [["Name", "Ann", "Bob"], ["Birthday", ann, bob]]), ("Other", [["Id", "7"]]))),
+            new Excel(TestWorkbook.Write(Path.Combine(folder, "a.xlsx"), ("People", [["Name", "Birthday", "Name"], ["Ann", ann, "x"], ["Bob", bob, "y"]]), ("Other", [["Id"], ["7"]]))),
+            new ReversedExcel(TestWorkbook.Write(Path.Combine(folder, "r.xlsx"), ("People", [["Name", "Ann", "Bob"], ["Birthday", ann, bob], ["Name", "x", "y"]]), ("Other", [["Id", "7"]]))),
             new JSON(Write(folder, "a.json", """{"People":[{"Name":"Ann","Birthday":"2024-03-05"},{"Name":"Bob","Birthday":"1990-12-24"}],"Other":[{"Id":"7"}]}""")),
             new XML(Write(folder, "a.xml", "<D><People><Name>Ann</Name><Birthday>2024-03-05</Birthday></People><People><Name>Bob</Name><Birthday>1990-12-24</Birthday></People><Other><Id>7</Id></Other></D>"))
         ];

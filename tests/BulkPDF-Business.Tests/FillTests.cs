@@ -163,6 +163,13 @@ public class FillTests
             var data = XElement.Parse(System.Text.Encoding.UTF8.GetString(datasets.Stream.UnfilteredValue)).Descendants("form1").Single();
             Assert.Equal(row == 1 ? "Ann1" : "Bob0", data.Element("Name")!.Value + data.Element("Agree")!.Value);
         }
+
+        session.ReplacePdfSource(new PDFSourceXFA { SourceFilePath = TestForms.CreateXfaForm(Path.Combine(folder, "xdp.pdf"), asOneStream: true) });
+        session.Configuration.NormalFields[0].FieldSetableOptions.ValueSource.DataSource = "Name";
+        session.SetOutputFolder(Path.Combine(folder, "xdp"));
+        await session.FillAsync();
+        using var xdp = PdfReader.Open(Path.Combine(folder, "xdp", "BulkPDF_1.pdf"), PdfDocumentOpenMode.Import);
+        Assert.Contains("<Name>Ann</Name>", System.Text.Encoding.UTF8.GetString(xdp.Internals.Catalog.Elements.GetDictionary("/AcroForm")!.Elements.GetDictionary("/XFA")!.Stream.UnfilteredValue));
     }
 
     private sealed class IsolatedLoadContext() : AssemblyLoadContext(nameof(IsolatedLoadContext))

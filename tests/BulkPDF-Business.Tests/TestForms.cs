@@ -34,17 +34,20 @@ internal static class TestForms
         return path;
     }
 
-    // XFA template with form1.Name (text) and form1.Agree (check box, on "1", off "0").
-    public static string CreateXfaForm(string path)
+    // XFA template with form1.Name (text) and form1.Agree (check box, on "1", off "0"): a packet array, or one XDP stream.
+    public static string CreateXfaForm(string path, bool asOneStream = false)
     {
         var (document, _, _) = NewForm();
         var packets = new PdfArray(document);
-        foreach (var (name, xml) in new[]
-                 {
-                     ("template", "<template xmlns=\"http://www.xfa.org/schema/xfa-template/3.3/\"><subform name=\"form1\"><field name=\"Name\"><ui><textEdit/></ui></field>"
-                                  + "<field name=\"Agree\"><ui><checkButton/></ui><items><integer>1</integer><integer>0</integer></items></field></subform></template>"),
-                     ("datasets", "<xfa:datasets xmlns:xfa=\"http://www.xfa.org/schema/xfa-data/1.0/\"><xfa:data><form1><Name>old</Name></form1></xfa:data></xfa:datasets>")
-                 })
+        (string Name, string Xml)[] parts =
+        [
+            ("template", "<template xmlns=\"http://www.xfa.org/schema/xfa-template/3.3/\"><subform name=\"form1\"><field name=\"Name\"><ui><textEdit/></ui></field>"
+                         + "<field name=\"Agree\"><ui><checkButton/></ui><items><integer>1</integer><integer>0</integer></items></field></subform></template>"),
+            ("datasets", "<xfa:datasets xmlns:xfa=\"http://www.xfa.org/schema/xfa-data/1.0/\"><xfa:data><form1><Name>old</Name></form1></xfa:data></xfa:datasets>")
+        ];
+        if (asOneStream)
+            parts = [("xdp", $"<xdp:xdp xmlns:xdp=\"http://ns.adobe.com/xdp/\">{parts[0].Xml}{parts[1].Xml}</xdp:xdp>")];
+        foreach (var (name, xml) in parts)
         {
             var stream = Indirect(document);
             stream.CreateStream(Encoding.UTF8.GetBytes(xml));
@@ -52,7 +55,7 @@ internal static class TestForms
             packets.Elements.Add(stream.Reference!);
         }
 
-        document.Internals.Catalog.Elements.GetDictionary("/AcroForm")!.Elements["/XFA"] = packets;
+        document.Internals.Catalog.Elements.GetDictionary("/AcroForm")!.Elements["/XFA"] = asOneStream ? packets.Elements[1] : packets;
         document.Save(path);
         return path;
     }

@@ -46,7 +46,13 @@ public class Excel : DataSetDataSource
         if (rows.Count == 0)
             return;
         foreach (var header in rows[0])
-            table.Columns.Add(Convert.ToString(header, CultureInfo.CurrentCulture), typeof(object));
+        {
+            var caption = Convert.ToString(header, CultureInfo.CurrentCulture);
+            var columnName = caption;
+            for (var number = 2; table.Columns.Cast<DataColumn>().Any(x => x.ColumnName == columnName); number++)
+                columnName = $"{caption} {number}";
+            table.Columns.Add(columnName, typeof(object));
+        }
         foreach (var row in rows.Skip(1).Where(x => x.Any(value => value != null)))
             table.Rows.Add(row);
     }

@@ -43,7 +43,7 @@ public class PDFSourceXFA : PDFSource
     internal override void Fill(PdfDocument document, IReadOnlyList<(NormalField Field, string Value)> values)
     {
         var datasets = LoadPacket(document, "datasets");
-        var template = LoadPacket(document, "template");
+        var template = GetXfa(document) is PdfArray ? LoadPacket(document, "template") : datasets;
         var data = GetData(datasets.Root);
         var elements = GetTemplateFields(template.Root).DistinctBy(x => x.Name).ToDictionary(x => x.Name, x => x.Element);
         foreach (var (field, value) in values)
