@@ -81,6 +81,9 @@ public class RecoveryTests
         var dialogs = new Dialogs(model =>
         {
             Assert.Contains("City", model.Warnings);
+            Assert.False(model.CanContinue);
+            model.WarningsAccepted = true;
+            Assert.True(model.CanContinue);
             model.RemoveMissingCommand.Execute(null);
             return Task.CompletedTask;
         });

@@ -150,7 +150,10 @@ public sealed partial class BulkPdfClientSession : ObservableObject
 
         if (string.IsNullOrWhiteSpace(selectedTableName)
             && !TryResolveDefaultSelectedTableName(dataSource, out selectedTableName))
+        {
+            StatusMessage = $"Could not open data source {dataSource.GetType().Name}.";
             return;
+        }
 
         EnsureConfiguration();
         DataSourceOperationGuard.CloseDataSource(Configuration.DataSource);

@@ -93,7 +93,7 @@ public sealed partial class FileRecoveryViewModel : ObservableObject
 
     public FileValidationResult? Validation => validation;
 
-    public bool CanContinue => !IsBusy && validation?.IsValid == true;
+    public bool CanContinue => !IsBusy && validation?.IsValid == true && (!HasWarnings || WarningsAccepted);
 
     public bool CanSelectFile => !IsBusy && !closed;
 

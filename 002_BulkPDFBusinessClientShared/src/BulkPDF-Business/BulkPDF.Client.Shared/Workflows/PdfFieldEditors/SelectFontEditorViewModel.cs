@@ -184,6 +184,10 @@ public sealed partial class SelectFontEditorViewModel : PdfFieldEditorViewModelB
             var loadedFont = supportService.GetFontsFromFile(CustomFontPath).FirstOrDefault();
             CommitFont(loadedFont);
         }
+        else
+        {
+            CommitFont(null);
+        }
     }
 
     private void CommitFont(CustomFont? font)
