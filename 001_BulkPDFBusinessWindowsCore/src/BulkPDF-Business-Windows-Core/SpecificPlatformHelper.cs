@@ -132,7 +132,7 @@ namespace BulkPDF_Business_Windows_Core
             pageIndex--;
             imageScaleFactor = Math.Max(1f, imageScaleFactor);
             var pdfBytes = File.ReadAllBytes(filePath);
-            var loadedDocument = password == null ? new PdfLoadedDocument(pdfBytes) : new PdfLoadedDocument(pdfBytes, password);
+            using var loadedDocument = password == null ? new PdfLoadedDocument(pdfBytes) : new PdfLoadedDocument(pdfBytes, password);
             var pageSize = loadedDocument.Pages[pageIndex].Size;
             var settings = new ImageExportSettings
             {
@@ -230,8 +230,14 @@ namespace BulkPDF_Business_Windows_Core
 
                     using (var outputStream = new MemoryStream())
                     {
-                        document.Save(outputStream);
-                        document.Close();
+                        try
+                        {
+                            document.Save(outputStream);
+                        }
+                        finally
+                        {
+                            document.Close();
+                        }
                         flattenedPdfBinary = outputStream.ToArray();
                         return true;
                     }
