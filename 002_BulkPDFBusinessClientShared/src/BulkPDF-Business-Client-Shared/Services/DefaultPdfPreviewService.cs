@@ -77,14 +77,14 @@ public sealed class DefaultPdfPreviewService : IPdfPreviewService
     {
         ArgumentNullException.ThrowIfNull(configuration);
 
-        var previewRuntimeDataContainer = configuration.ShallowCopy();
+        var previewConfiguration = configuration.ShallowCopy();
 
         var basePreviewFilePath = StaticHelperCore.GetNewTempPDFFilePath();
         var filenameGenerator = new PreviewFilenameGenerator(basePreviewFilePath);
 
-        previewRuntimeDataContainer.OutputPath = StaticHelperCore.WorkingDirectoryPath;
-        previewRuntimeDataContainer.FilenameGenerator = filenameGenerator;
-        previewRuntimeDataContainer.RowIndexesWhichShouldBePrinted = new HashSet<int>
+        previewConfiguration.OutputPath = StaticHelperCore.WorkingDirectoryPath;
+        previewConfiguration.FilenameGenerator = filenameGenerator;
+        previewConfiguration.RowIndexesWhichShouldBePrinted = new HashSet<int>
         {
             previewDataRowId
         };
@@ -94,23 +94,23 @@ public sealed class DefaultPdfPreviewService : IPdfPreviewService
             cancellationToken.ThrowIfCancellationRequested();
 
             DataSourceOperationGuard.ExecuteWithOpenedDataSource(
-                previewRuntimeDataContainer,
+                previewConfiguration,
                 () =>
                 {
                     DocumentFillerService.FillPDFAndSave(
-                        previewRuntimeDataContainer,
+                        previewConfiguration,
                         progressCallback: null,
                         shouldCancelCallback: () => cancellationToken.IsCancellationRequested,
                         numberCallback: null,
                         processCallback: null,
-                        askToOpenRemovedStrikeThrough: false);
+                        mayOpenOutputDirectory: false);
                 });
 
             cancellationToken.ThrowIfCancellationRequested();
         }, cancellationToken);
 
         return Path.Combine(
-            previewRuntimeDataContainer.OutputPath,
+            previewConfiguration.OutputPath,
             filenameGenerator.GetFilename(previewRowID: -1));
     }
 

@@ -21,7 +21,7 @@ public static partial class DocumentFillerService
         Func<bool>? shouldCancelCallback,
         Action<int>? numberCallback = null,
         Action<string>? processCallback = null,
-        bool askToOpenRemovedStrikeThrough = true,
+        bool mayOpenOutputDirectory = true,
         Action<ProcessedFilesInformation>? info = null)
     {
         Logging.Step();
@@ -34,7 +34,7 @@ public static partial class DocumentFillerService
             processCallback?.Invoke(filePath);
         });
 
-        if (askToOpenRemovedStrikeThrough && IniConfiguration.Instance.OpenOutputDirectoryAfterProcessEnd)
+        if (mayOpenOutputDirectory && IniConfiguration.Instance.OpenOutputDirectoryAfterProcessEnd)
             PlatformHelper.TryOpenFileOrUrl(configuration.OutputPath);
     }
 
