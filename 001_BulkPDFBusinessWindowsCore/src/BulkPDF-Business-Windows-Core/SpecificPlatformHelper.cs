@@ -93,12 +93,11 @@ namespace BulkPDF_Business_Windows_Core
                     var containsCharacters = true;
                     foreach (var character in compatibleText)
                     {
-                        ushort test;
                         var currentChar = Convert.ToUInt16(character);
 
                         if (glyphTypeface != null)
                         {
-                            if (glyphTypeface.CharacterToGlyphMap.TryGetValue(currentChar, out test))
+                            if (glyphTypeface.CharacterToGlyphMap.TryGetValue(currentChar, out _))
                                 continue;
                         }
 
@@ -139,8 +138,7 @@ namespace BulkPDF_Business_Windows_Core
                 KeepAspectRatio = true,
                 CustomSize = new SizeF(pageSize.Width * imageScaleFactor, pageSize.Height * imageScaleFactor)
             };
-            var page = loadedDocument.ExportAsImage(pageIndex, settings);
-            return page;
+            return loadedDocument.ExportAsImage(pageIndex, settings);
         }
 
         public override bool TryConvertXfaFileToAcroForm(string inputFilePath, string outputFilePath)

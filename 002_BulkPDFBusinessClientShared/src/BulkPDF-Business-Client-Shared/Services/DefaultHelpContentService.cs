@@ -11,13 +11,11 @@ public sealed class DefaultHelpContentService : IHelpContentService
 
     public string CreateSupportFallbackMessage(string supportCode)
     {
-        var logPath = Path.Combine(StaticHelperCore.WorkingDirectoryPath, "BulkPDF.log.xml");
-
         return ClientText.Format(
             "SupportRequestFallback",
             "support@vendor-site.example",
             supportCode,
-            logPath,
+            Logging.LogFilePath,
             Environment.NewLine);
     }
 

@@ -21,11 +21,9 @@ public sealed class DefaultTroubleshootingService : ITroubleshootingService
 
         return DataSourceOperationGuard.ExecuteWithOpenedDataSource(configuration, () =>
         {
-            var fields = configuration.NormalFields
-                .Select(static x => (Field)x)
-                .ToList();
+            var fields = configuration.NormalFields.ToList<Field>();
 
-            fields.AddRange(configuration.SpecialFields.Select(static x => (Field)x));
+            fields.AddRange(configuration.SpecialFields);
 
             var numberOfRowsInDataSource = configuration.DataSource.GetNumberOfUseableRows(configuration.SelectedTableName);
 

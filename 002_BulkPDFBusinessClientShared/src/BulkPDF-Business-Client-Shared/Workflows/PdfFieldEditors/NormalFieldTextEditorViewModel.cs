@@ -59,7 +59,7 @@ public sealed partial class NormalFieldTextEditorViewModel : PdfFieldEditorViewM
 
         SelectFont.PropertyChanged += SelectFont_PropertyChanged;
 
-        foreach (TextAlignment textAlignment in Enum.GetValues(typeof(TextAlignment)))
+        foreach (var textAlignment in Enum.GetValues<TextAlignment>())
         {
             var container = new TextAlignmentNamedContainer(textAlignment);
             TextAlignments.Add(container);
