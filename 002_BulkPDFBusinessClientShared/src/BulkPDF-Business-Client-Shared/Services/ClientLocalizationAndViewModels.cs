@@ -19,52 +19,40 @@ public sealed record TroubleshootingErrorRow
     public string Value { get; init; } = string.Empty;
 }
 
-// This class stores SupportDialogContent data.
 public sealed class SupportDialogContent
 {
-    // This value stores Message.
     public string Message { get; init; } = string.Empty;
 
-    // This value stores SaveSupportZipContent.
     public string SaveSupportZipContent { get; init; } = string.Empty;
 
-    // This value stores SaveSupportZipToolTip.
     public string SaveSupportZipToolTip { get; init; } = string.Empty;
 
-    // This value stores SupportCode.
     public string SupportCode { get; init; } = string.Empty;
 }
 
-// This class provides values and helpers for UiLanguageCatalog.
 public static class UiLanguageCatalog
 {
-    // This constant stores SelectionSeparator.
     public const string SelectionSeparator = " : ";
 
-    // This constant stores FallbackLanguageCode.
     public const string FallbackLanguageCode = "en";
 
-    // This value stores SupportedLanguageCodes.
     public static IReadOnlyList<string> SupportedLanguageCodes { get; } =
     [
         "ar", "bg", "cs", "da", "de", "el", "en", "es", "et", "fi", "fr", "he", "hu", "id", "it", "ja", "ko",
         "lt", "lv", "nb", "nl", "pl", "pt", "ro", "ru", "sk", "sl", "sv", "tr", "uk", "vi", "zh"
     ];
 
-    // This method returns LanguageOptions.
     public static IReadOnlyList<string> GetLanguageOptions()
     {
         return SupportedLanguageCodes.Select(FormatLanguageOption).ToList();
     }
 
-    // This method formats LanguageOption.
     public static string FormatLanguageOption(string languageCode)
     {
         var culture = CultureInfo.GetCultureInfo(languageCode);
         return $"{culture.Name}{SelectionSeparator}{culture.DisplayName}";
     }
 
-    // This method resolves SupportedLanguageCode.
     public static string? ResolveSupportedLanguageCode(string? languageName)
     {
         if (string.IsNullOrWhiteSpace(languageName))
@@ -90,14 +78,12 @@ public static class UiLanguageCatalog
         return null;
     }
 
-    // This method returns LanguageSelection.
     public static string? GetLanguageSelection(IEnumerable<string> languageOptions, string? languageName)
     {
         var languageCode = ResolveSupportedLanguageCode(languageName) ?? FallbackLanguageCode;
         return languageOptions.FirstOrDefault(option => string.Equals(ParseLanguageCode(option), languageCode, StringComparison.OrdinalIgnoreCase));
     }
 
-    // This method parses LanguageCode.
     public static string ParseLanguageCode(string? selection)
     {
         if (string.IsNullOrWhiteSpace(selection))
@@ -107,7 +93,6 @@ public static class UiLanguageCatalog
         return separatorIndex < 0 ? selection.Trim() : selection[..separatorIndex].Trim();
     }
 
-    // This method creates UiCulture.
     public static CultureInfo CreateUiCulture(string? configuredLanguage)
     {
         if (!string.IsNullOrWhiteSpace(configuredLanguage))

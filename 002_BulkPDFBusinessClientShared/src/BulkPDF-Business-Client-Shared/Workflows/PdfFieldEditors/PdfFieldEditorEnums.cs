@@ -8,7 +8,6 @@ public enum NormalFieldValueSourceMode
     FormValue
 }
 
-// This enum defines SelectFontMode values.
 public enum SelectFontMode
 {
     Default,
